@@ -1,8 +1,5 @@
 #region Using
-using DCS_11.Exceptions;
-using Kneeboard_Builder;
 using KneeboardBuilder.Models;
-using SharpLibs;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -27,12 +24,12 @@ namespace KneeboardBuilder.Viewmodels
     public partial class MainViewModel : BaseViewModel
     {
         /// <summary>
-        /// Lite mode with Mig21KeepClear swaps the full default pages for the images-only set;
+        /// Outside lite mode, Mig21KeepClear swaps the full default pages for the images-only set;
         /// otherwise the full backup is restored.
         /// </summary>
         private void CleanMig21DefaultKneeboard()
         {
-            if (Mig21KeepClear && LiteMode)
+            if (Mig21KeepClear && !LiteMode)
             {
                 DirectoryInfo mig21OriginalFullDir = new DirectoryInfo(Path.Combine(DCSpath, "Mods", "aircraft", "MIG-21bis", "Cockpit", "KNEEBOARD", "indicator", "CONTENT_orig"));
                 DirectoryInfo mig21CurrentFullDir = new DirectoryInfo(Path.Combine(DCSpath, "Mods", "aircraft", "MIG-21bis", "Cockpit", "KNEEBOARD", "indicator", "CONTENT"));
@@ -949,11 +946,11 @@ namespace KneeboardBuilder.Viewmodels
             // are set.
             _staticDCSpath = DCSpath;
             _staticSavedGamesPath = DCSSavedGamesPath;
-            PathDict.Add("objectsPagePath", Path.Combine(DCSpath, "Scripts", "Aircrafts", "_Common", "Cockpit", "KNEEBOARD", "indicator", "objects_page.lua"));
-            PathDict.Add("backupObjectsPagePath", Path.Combine(DCSpath, "Scripts", "Aircrafts", "_Common", "Cockpit", "KNEEBOARD", "indicator", "objects_page_original.lua"));
+            PathDict.Add("objectsPage", Path.Combine(DCSpath, "Scripts", "Aircrafts", "_Common", "Cockpit", "KNEEBOARD", "indicator", "objects_page.lua"));
+            PathDict.Add("backupObjectsPage", Path.Combine(DCSpath, "Scripts", "Aircrafts", "_Common", "Cockpit", "KNEEBOARD", "indicator", "objects_page_original.lua"));
  
-            PathDict.Add("overlayPagePath", Path.Combine(DCSpath, "Scripts", "Aircrafts", "_Common", "Cockpit", "KNEEBOARD", "indicator", "overlay_page.lua"));
-            PathDict.Add("backupOverlayPagePath", Path.Combine(DCSpath, "Scripts", "Aircrafts", "_Common", "Cockpit", "KNEEBOARD", "indicator", "overlay_page_original.lua"));
+            PathDict.Add("overlayPage", Path.Combine(DCSpath, "Scripts", "Aircrafts", "_Common", "Cockpit", "KNEEBOARD", "indicator", "overlay_page.lua"));
+            PathDict.Add("backupOverlayPage", Path.Combine(DCSpath, "Scripts", "Aircrafts", "_Common", "Cockpit", "KNEEBOARD", "indicator", "overlay_page_original.lua"));
  
             PathDict.Add("viewportHandling", Path.Combine(DCSpath, "Scripts", "Aircrafts", "_Common", "Cockpit", "ViewportHandling.lua"));
  

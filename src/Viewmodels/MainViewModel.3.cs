@@ -8,9 +8,8 @@ namespace KneeboardBuilder.Viewmodels
     using System.Linq;
     using System.Windows;
 
-    using Helpers;
+    using global::Helpers;
 
-    using KneeboardBuilder.Commands;
     using KneeboardBuilder.Models;
 
     using NReco.PdfGenerator;
@@ -31,7 +30,7 @@ namespace KneeboardBuilder.Viewmodels
             Compression compression = new Compression();
             // The four output folders are created even when the pack file is missing or fails to
             // extract.
-            string tempPath = this.GetTempDirectory();
+            string tempPath = GetTempDirectory();
             string missionKneeboard = Path.Combine(this.OutputDir, "General DCS World Kneeboard", "Dynamic Mission Briefing");
             if (!Directory.Exists(missionKneeboard))
             {
@@ -430,7 +429,7 @@ namespace KneeboardBuilder.Viewmodels
                 {
                     if (model.DefaultProfile)
                     {
-                        SetupKneeboard(DCSpath, SavedGamesPath, model.AircraftName, model);
+                        SetupKneeboard(DCSpath, DCSSavedGamesPath, model.AircraftName, model);
                     }
                 }
             }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Windows;
-using KneeboardBuilder.Commands;
 using KneeboardBuilder.Models;
 using KneeboardBuilder.Views;
 using Ookii.Dialogs.Wpf;
@@ -297,13 +296,6 @@ namespace KneeboardBuilder.Viewmodels
                         }
 
                         iCounter++;
-                        // Reading stops once index 74 is handled, so nothing after the 75th line
-                        // of the backup reaches the output. Example: indices 0–39 are copied, 40
-                        // is blanked, 41–73 are copied and 74 becomes two lines, giving 76 lines.
-                        if (iCounter > 74)
-                        {
-                            break;
-                        }
                     }
                     deviceInitStreamReader.Close();
                     deviceInitStreamWriter.Flush();
@@ -713,7 +705,7 @@ namespace KneeboardBuilder.Viewmodels
 
                                 break;
                             // This custom_overlays line is redirected only for AJS37. For any
-                            // other aircraft this exact line is not written to the output at all.
+                            // other aircraft it is written unchanged.
                             case "\t[OVERLAY]  =LockOn_Options.script_path\t\t  ..\"KNEEBOARD/indicator/custom_overlays.lua\", --LockOn_Options.common_script_path..\"KNEEBOARD/indicator/overlay_page.lua\",":
                                 if (_aircraftName == "AJS37")
                                 {
@@ -723,6 +715,7 @@ namespace KneeboardBuilder.Viewmodels
 
                                     break;
                                 }
+                                customInitStreamWriter.WriteLine(line);
 
                                 break;
                             case "\t[OVERLAY2] = LockOn_Options.script_path\t\t  ..\"KNEEBOARD/indicator/custom_overlay_mask.lua\",":

@@ -8,7 +8,6 @@ using System.Net.NetworkInformation;
 using Hardcodet.Wpf.TaskbarNotification;
 using MessageBox = Xceed.Wpf.Toolkit.MessageBox;
 using System.Windows;
-using ImprovedCompression;
 using Ookii.Dialogs.Wpf;
 using KneeboardBuilder.Models;
 using KneeboardBuilder.Helpers;

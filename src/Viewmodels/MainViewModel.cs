@@ -18,7 +18,6 @@ using Hardcodet.Wpf.TaskbarNotification;
 using Helpers;
 using MessageBox = Xceed.Wpf.Toolkit.MessageBox;
 
-using KneeboardBuilder.Command;
 using KneeboardBuilder.Helpers;
 using KneeboardBuilder.Models;
 using KneeboardBuilder.Views;

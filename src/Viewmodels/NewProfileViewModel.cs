@@ -45,7 +45,7 @@ namespace KneeboardBuilder.Viewmodels
             LoadCommands();
             WindowTitle = "Create New Profile";
             SaveButtonContent = "Create";
-            AvailableProfiles = _availableProfiles;
+            AvailableProfiles = AvailableProfilesStatic = _availableProfiles;
             // ImageList starts as the caller's collection itself; LoadImageList later replaces it
             // with a new one.
             ImageList = _imagelist;
@@ -199,7 +199,7 @@ namespace KneeboardBuilder.Viewmodels
             this.DeleteImageCommand = new DelegateCommand(
             () =>
                 {
-                    bool confirm = ShowTaskDialog("Delete Selected Image", "Do you wish to permanently delete the selected image?");
+                    bool confirm = ShowTaskDialog("Delete Selected Image", "Do you wish to permanently delete the selected image?", null, null);
 
                     // Deletes only when an image is selected and the user confirmed.
                     if (SelectedImage != null & confirm)

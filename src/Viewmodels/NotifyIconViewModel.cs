@@ -1,5 +1,4 @@
 using Hardcodet.Wpf.TaskbarNotification;
-using KneeboardBuilder.Source;
 using KneeboardBuilder.Models;
 using KneeboardBuilder.Viewmodels.Common;
 using System;

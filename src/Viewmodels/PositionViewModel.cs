@@ -646,11 +646,11 @@ namespace KneeboardBuilder.Viewmodels
                 _selectedImage = value;
                 OnPropertyChanged("SelectedImage");
 
-                // The profile's ImagePath is updated at once rather than on save, and the profile
-                // is not marked modified.
+                // The profile's ImagePath is updated at once rather than on save.
                 if (SelectedProfile != null && _selectedImage != null)
                 {
                     SelectedProfile.ImagePath = _selectedImage.FilePath;
+                    ProfileModified = true;
                 }
                 else
                 {

@@ -53,7 +53,7 @@ namespace KneeboardBuilder.Views
         
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-
+            icontext?.CheckIfProfile();
         }
     }
 }

@@ -1,0 +1,42 @@
+using System;
+using System.Windows.Input;
+
+namespace KneeboardBuilder.Viewmodels.Common
+{
+    /// <summary>
+    /// A command that hands its parameter to the action; the predicate takes no parameter.
+    /// </summary>
+    public class DelegateCommandParameter : ICommand
+    {
+        private readonly Action<object> _execute;
+        private readonly Func<bool> _canExecute;
+        private EventHandler _canExecuteChanged;
+
+        public DelegateCommandParameter(Action<object> execute, Func<bool> canExecute)
+        {
+            _execute = execute;
+            _canExecute = canExecute;
+        }
+
+        public event EventHandler CanExecuteChanged
+        {
+            add { _canExecuteChanged += value; CommandManager.RequerySuggested += value; }
+            remove { _canExecuteChanged -= value; CommandManager.RequerySuggested -= value; }
+        }
+
+        public bool CanExecute(object parameter)
+        {
+            return _canExecute == null || _canExecute();
+        }
+
+        public void Execute(object parameter)
+        {
+            _execute(parameter);
+        }
+
+        public void RaiseCanExecuteChanged()
+        {
+            _canExecuteChanged?.Invoke(this, EventArgs.Empty);
+        }
+    }
+}
