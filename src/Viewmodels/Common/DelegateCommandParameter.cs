@@ -5,6 +5,7 @@ namespace KneeboardBuilder.Viewmodels.Common
 {
     /// <summary>
     /// A command that hands its parameter to the action; the predicate takes no parameter.
+    /// CanExecute is asked again on RaiseCanExecuteChanged and whenever WPF suggests a requery.
     /// </summary>
     public class DelegateCommandParameter : ICommand
     {
