@@ -24,8 +24,7 @@ namespace KneeboardBuilder.Helpers
         /// </summary>
         public bool checkversion(string url, string currentVersion)
         {
-            string remoteVersion = Download(url, _versionFilePath);
-            return new Version(remoteVersion) > new Version(currentVersion);
+            return Getversion(url, currentVersion) != currentVersion;
         }
 
         /// <summary>
@@ -33,7 +32,8 @@ namespace KneeboardBuilder.Helpers
         /// </summary>
         public string Getversion(string url, string currentVersion)
         {
-            return checkversion(url, currentVersion) ? File.ReadAllText(_versionFilePath).Trim() : currentVersion;
+            string remoteVersion = Download(url, _versionFilePath);
+            return new Version(remoteVersion) > new Version(currentVersion) ? remoteVersion : currentVersion;
         }
 
         public string getChangelog(string url, string savePath)
