@@ -11,8 +11,6 @@ namespace KneeboardBuilder
     /// </summary>
     public partial class App : Application
     {
-        private TaskbarIcon _notifyIcon;
-
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
@@ -23,21 +21,14 @@ namespace KneeboardBuilder
 
             // The tray icon and its NotifyIconViewModel come first: MainViewModel looks the icon
             // up and raises OnProfileLoadingReady, which NotifyIconViewModel subscribes to.
-            _notifyIcon = (TaskbarIcon)FindResource("NotifyIcon");
-            _notifyIcon.ForceCreate(false);
+            var notifyIcon = (TaskbarIcon)FindResource("NotifyIcon");
+            notifyIcon.ForceCreate(false);
 
             var mainViewModel = new MainViewModel();
             var mainWindow = new MainWindow(mainViewModel);
             MainWindow = mainWindow;
             ShutdownMode = ShutdownMode.OnMainWindowClose;
             mainWindow.Show();
-        }
-
-        protected override void OnExit(ExitEventArgs e)
-        {
-            // Remove the tray icon so it does not linger after exit.
-            _notifyIcon?.Dispose();
-            base.OnExit(e);
         }
     }
 }

@@ -45,7 +45,8 @@ namespace Ghostscript.NET.Rasterizer
         }
 
         /// <summary>
-        /// Renders a page (numbered from 1) at the given resolution on a white background.
+        /// Renders a page (numbered from 1) with its annotations at the given resolution on a white
+        /// background.
         /// pdfium scales both axes alike, so the horizontal resolution sets the scale.
         /// </summary>
         public Image GetPage(int xDpi, int yDpi, int pageNumber)
@@ -55,7 +56,7 @@ namespace Ghostscript.NET.Rasterizer
             {
                 int width = page.GetPageWidth();
                 int height = page.GetPageHeight();
-                byte[] bgra = page.GetImage();
+                byte[] bgra = page.GetImage(RenderFlags.RenderAnnotations);
 
                 // Pixels the page leaves unpainted come back transparent; lay them on white.
                 for (int i = 0; i < bgra.Length; i += 4)

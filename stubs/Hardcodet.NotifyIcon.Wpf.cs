@@ -7,38 +7,23 @@ namespace Hardcodet.Wpf.TaskbarNotification
 {
     public enum BalloonIcon
     {
-        None,
-        Info,
-        Warning,
-        Error
+        Info
     }
 
     public class TaskbarIcon : H.NotifyIcon.TaskbarIcon
     {
         public void ShowBalloonTip(string title, string message, BalloonIcon icon)
         {
-            NotificationIcon notificationIcon;
-            switch (icon)
-            {
-                case BalloonIcon.Info:
-                    notificationIcon = NotificationIcon.Info;
-                    break;
-                case BalloonIcon.Warning:
-                    notificationIcon = NotificationIcon.Warning;
-                    break;
-                case BalloonIcon.Error:
-                    notificationIcon = NotificationIcon.Error;
-                    break;
-                default:
-                    notificationIcon = NotificationIcon.None;
-                    break;
-            }
-            ShowNotification(title, message, notificationIcon);
+            ShowNotification(title, message, NotificationIcon.Info);
         }
 
+        /// <summary>
+        /// Shows the balloon with no custom icon: H.NotifyIcon accepts a large custom icon only
+        /// at 32x32, and the tray icon it hands in is the small one.
+        /// </summary>
         public void ShowBalloonTip(string title, string message, System.Drawing.Icon icon, bool largeIcon)
         {
-            ShowNotification(title, message, NotificationIcon.None, icon?.Handle, largeIcon);
+            ShowNotification(title, message);
         }
     }
 }

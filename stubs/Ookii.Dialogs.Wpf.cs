@@ -1,10 +1,13 @@
 // Stand-in for the outside library Ookii.Dialogs.Wpf, which no package registry serves here.
 // Written from the program's own calls only; it is not that library's code.
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Interop;
 
 namespace Ookii.Dialogs.Wpf
 {
@@ -64,11 +67,13 @@ namespace Ookii.Dialogs.Wpf
 
     /// <summary>
     /// A BackgroundWorker that shows a small progress window while it works. ShowDialog opens the
-    /// window, starts the work and returns at once; the window closes when the work completes.
+    /// window, starts the work and returns at once; like a modal dialog, the main window takes no
+    /// input until the work completes and the window closes.
     /// </summary>
     public class ProgressDialog : BackgroundWorker
     {
         private Window window;
+        private IntPtr ownerHandle;
         private TextBlock textBlock;
         private TextBlock descriptionBlock;
         private ProgressBar progressBar;
@@ -136,6 +141,15 @@ namespace Ookii.Dialogs.Wpf
             };
             // With no cancel button the user cannot stop the work, so the window stays until it ends.
             window.Closing += (s, e) => e.Cancel = IsBusy;
+
+            // The owner is disabled natively, as a modal dialog does, leaving its IsEnabled alone.
+            Window owner = Application.Current.MainWindow;
+            if (owner != null && owner.IsVisible)
+            {
+                window.Owner = owner;
+                ownerHandle = new WindowInteropHelper(owner).Handle;
+                EnableWindow(ownerHandle, false);
+            }
             window.Show();
 
             RunWorkerAsync();
@@ -153,6 +167,12 @@ namespace Ookii.Dialogs.Wpf
 
         protected override void OnRunWorkerCompleted(RunWorkerCompletedEventArgs e)
         {
+            // Enabled before the window closes, so the owner gets the focus back.
+            if (ownerHandle != IntPtr.Zero)
+            {
+                EnableWindow(ownerHandle, true);
+                ownerHandle = IntPtr.Zero;
+            }
             if (window != null)
             {
                 window.Close();
@@ -163,6 +183,9 @@ namespace Ookii.Dialogs.Wpf
             }
             base.OnRunWorkerCompleted(e);
         }
+
+        [DllImport("user32.dll")]
+        private static extern bool EnableWindow(IntPtr hWnd, bool enable);
     }
 
     /// <summary>

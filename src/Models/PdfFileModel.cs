@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using System.Runtime.CompilerServices;
 
 namespace KneeboardBuilder.Models
 {
@@ -19,18 +18,81 @@ namespace KneeboardBuilder.Models
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public string FilePath { get { return _filePath; } set { _filePath = value; OnPropertyChanged(); } }
-        public string FileName { get { return _fileName; } set { _fileName = value; OnPropertyChanged(); } }
-        public string TempPath { get { return _tempPath; } set { _tempPath = value; OnPropertyChanged(); } }
-        public string GroupName { get { return _groupName; } set { _groupName = value; OnPropertyChanged(); } }
-        //null or one of MainViewModel.FileReplaceOptions
-        public string ReplaceOption { get { return _replaceOption; } set { _replaceOption = value; OnPropertyChanged(); } }
-        public bool MarkDelete { get { return _markDelete; } set { _markDelete = value; OnPropertyChanged(); } }
-        public AircraftModel Aircraft { get { return _aircraft; } set { _aircraft = value; OnPropertyChanged(); } }
-
-        private void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        public string FilePath
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            get => _filePath;
+            set
+            {
+                _filePath = value;
+                OnPropertyChanged("FilePath");
+            }
+        }
+
+        public string FileName
+        {
+            get => _fileName;
+            set
+            {
+                _fileName = value;
+                OnPropertyChanged("FileName");
+            }
+        }
+
+        public string TempPath
+        {
+            get => _tempPath;
+            set
+            {
+                _tempPath = value;
+                OnPropertyChanged("TempPath");
+            }
+        }
+
+        public string GroupName
+        {
+            get => _groupName;
+            set
+            {
+                _groupName = value;
+                OnPropertyChanged("GroupName");
+            }
+        }
+
+        //null or one of MainViewModel.FileReplaceOptions
+        public string ReplaceOption
+        {
+            get => _replaceOption;
+            set
+            {
+                _replaceOption = value;
+                OnPropertyChanged("ReplaceOption");
+            }
+        }
+
+        public bool MarkDelete
+        {
+            get => _markDelete;
+            set
+            {
+                _markDelete = value;
+                OnPropertyChanged("MarkDelete");
+            }
+        }
+
+        public AircraftModel Aircraft
+        {
+            get => _aircraft;
+            set
+            {
+                _aircraft = value;
+                OnPropertyChanged("Aircraft");
+            }
+        }
+
+        private void OnPropertyChanged(string propertyName)
+        {
+            var handler = PropertyChanged;
+            if (handler != null) handler(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

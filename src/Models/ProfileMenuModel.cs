@@ -24,7 +24,8 @@ namespace KneeboardBuilder.Models
             set
             {
                 _default = value;
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Default"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("Default"));
             }
         }
     }

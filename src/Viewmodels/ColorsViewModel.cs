@@ -758,6 +758,7 @@ namespace KneeboardBuilder.Viewmodels
         public DelegateCommand ResetCircleCommand { get; private set; }
         public DelegateCommand ResetPositionCommand { get; private set; }
         public DelegateCommand ResetFontCommand { get; private set; }
+        public DelegateCommand ResetDefaultCommand { get; private set; }
 
         private void LoadCommands()
         {
@@ -826,6 +827,17 @@ namespace KneeboardBuilder.Viewmodels
             () =>
                 {
                     return SelectedProfile != null;
+                }
+            );
+
+            this.ResetDefaultCommand = new DelegateCommand(
+            () =>
+                {
+                    ConfirmReset();
+                },
+            () =>
+                {
+                    return true;
                 }
             );
         }

@@ -431,13 +431,15 @@ namespace KneeboardBuilder.Viewmodels
                         // If no variant folder was found, _defvarSearch is null, this returns
                         // null, and the Default group gets a null GroupPath.
                         string _defKneeboardPath = GetDefaultAircraftKneeboardPath(_defvarSearch, "pages");
-                        GroupModel defaultGroup = new GroupModel() { GroupName = "Default", GroupPath = _defKneeboardPath };
+                        // The group reads the pages_orig backup beside it, since a Default build
+                        // empties the live pages folder.
+                        GroupModel defaultGroup = new GroupModel() { GroupName = "Default", GroupPath = _defKneeboardPath == null ? null : Path.Combine(Directory.GetParent(_defKneeboardPath).FullName, "pages_orig") };
  
                         AvailableGroups.Add(defaultGroup);
                     }
                     else
                     {
-                        GroupModel defaultGroup = new GroupModel() { GroupName = "Default", GroupPath = SelectedAircraft.DefaultKneeboardPath };
+                        GroupModel defaultGroup = new GroupModel() { GroupName = "Default", GroupPath = Path.Combine(Directory.GetParent(SelectedAircraft.DefaultKneeboardPath).FullName, "pages_orig") };
  
                         AvailableGroups.Add(defaultGroup);
                     }

@@ -753,6 +753,10 @@ namespace KneeboardBuilder.Viewmodels
                         // The main window is hidden while the position dialog is open.
                         MainWindowVisible = false;
                         viewmodel.ShowDialog();
+                        // Closed by its title bar, the dialog raised no Cancel; bring the main
+                        // window back as Cancel does.
+                        if (!MainWindowVisible)
+                            PositionViewModelOnCancel(this, EventArgs.Empty);
 
 
                     }),

@@ -1085,6 +1085,9 @@ namespace KneeboardBuilder.Viewmodels
 
                 Preferences preferences = new(PreferencesViewModel);
                 preferences.ShowDialog();
+                // Closed by its title bar, the dialog raised neither Save nor Cancel; end the
+                // program as Cancel does.
+                PreferencesViewModelOnCancel(this, EventArgs.Empty);
                 return;
             }
             else

@@ -106,8 +106,7 @@ namespace KneeboardBuilder.Viewmodels
                 }
             }
             // Choosing the first image also writes its FilePath into the selected profile through
-            // the SelectedImage setter. An empty folder leaves SelectedImage null, which hides the
-            // kneeboard.
+            // the SelectedImage setter. An empty folder leaves SelectedImage null.
             SelectedImage = ImageList.FirstOrDefault();
 
         }
@@ -170,8 +169,7 @@ namespace KneeboardBuilder.Viewmodels
             // profile being left.
             SelectedProfile = AvailableProfilesForSelectedAircraft.FirstOrDefault();
 
-            // This runs after the assignment above. Inside it the SelectedImage setter can hide
-            // the kneeboard when no image matches, so visibility ends up depending only on whether
+            // This runs after the assignment above, so visibility ends up depending only on whether
             // a profile exists.
             if (SelectedProfile == null)
             {
@@ -652,10 +650,8 @@ namespace KneeboardBuilder.Viewmodels
                     SelectedProfile.ImagePath = _selectedImage.FilePath;
                     ProfileModified = true;
                 }
-                else
-                {
-                    KneeboardVisible = false;
-                }
+                // As in the SelectedAircraft setter, visibility follows whether a profile exists.
+                KneeboardVisible = SelectedProfile != null;
 
             }
 

@@ -21,6 +21,9 @@ namespace KneeboardBuilder.Tests
 
             Assert.Equal(first, Security.Encrypt(url, PasswordHash, SaltKey, VIKey));
             Assert.NotEqual(first, Security.Encrypt(url + "x", PasswordHash, SaltKey, VIKey));
+            Assert.NotEqual(first, Security.Encrypt(url, PasswordHash + "x", SaltKey, VIKey));
+            Assert.NotEqual(first, Security.Encrypt(url, PasswordHash, SaltKey + "x", VIKey));
+            Assert.NotEqual(first, Security.Encrypt(url, PasswordHash, SaltKey, "X" + VIKey));
             Assert.DoesNotContain("updates.example", Encoding.UTF8.GetString(Convert.FromBase64String(first)));
         }
     }

@@ -37,7 +37,8 @@ namespace KneeboardBuilder.Viewmodels.Common
 
         public void RaiseCanExecuteChanged()
         {
-            _canExecuteChanged?.Invoke(this, EventArgs.Empty);
+            var handler = _canExecuteChanged;
+            if (handler != null) handler(this, EventArgs.Empty);
         }
     }
 }
