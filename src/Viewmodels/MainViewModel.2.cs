@@ -433,13 +433,13 @@ namespace KneeboardBuilder.Viewmodels
                         string _defKneeboardPath = GetDefaultAircraftKneeboardPath(_defvarSearch, "pages");
                         // The group reads the pages_orig backup beside it, since a Default build
                         // empties the live pages folder.
-                        GroupModel defaultGroup = new GroupModel() { GroupName = "Default", GroupPath = _defKneeboardPath == null ? null : Path.Combine(Directory.GetParent(_defKneeboardPath).FullName, "pages_orig") };
+                        GroupModel defaultGroup = new GroupModel() { GroupName = "Default", GroupPath = _defKneeboardPath == null ? null : GetAircraftDefaultBackupPath(_defKneeboardPath) };
  
                         AvailableGroups.Add(defaultGroup);
                     }
                     else
                     {
-                        GroupModel defaultGroup = new GroupModel() { GroupName = "Default", GroupPath = Path.Combine(Directory.GetParent(SelectedAircraft.DefaultKneeboardPath).FullName, "pages_orig") };
+                        GroupModel defaultGroup = new GroupModel() { GroupName = "Default", GroupPath = GetAircraftDefaultBackupPath(SelectedAircraft.DefaultKneeboardPath) };
  
                         AvailableGroups.Add(defaultGroup);
                     }

@@ -138,13 +138,21 @@ namespace KneeboardBuilder.Viewmodels
         }
 
         /// <summary>
+        /// The backup folder of an aircraft's default pages: "pages_orig", a sibling of the pages
+        /// folder.
+        /// </summary>
+        private static string GetAircraftDefaultBackupPath(string _origPath)
+        {
+            return Path.Combine(Directory.GetParent(_origPath).FullName, "pages_orig");
+        }
+
+        /// <summary>
         /// Backup default aircraft folder
         /// </summary>
         /// <param name="_origPath">Path to original folder</param>
         private void BackupAircraftDefaultGroups(string _origPath)
         {
-            // The backup folder is "pages_orig", a sibling of the original folder.
-            DirectoryInfo backupInfo = new DirectoryInfo(Path.Combine(Directory.GetParent(_origPath).FullName, "pages_orig"));
+            DirectoryInfo backupInfo = new DirectoryInfo(GetAircraftDefaultBackupPath(_origPath));
 
             if (!backupInfo.Exists) //new backup
             {
