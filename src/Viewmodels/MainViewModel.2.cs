@@ -196,10 +196,9 @@ namespace KneeboardBuilder.Viewmodels
                                 {
                                     foreach (string f in _aircraftModel.Variants)
                                     {
-                                        // Searches under the fixed "aircraft" folder whatever
-                                        // PriorVersion is. AircraftFullName equals the folder name
-                                        // in this branch.
-                                        string var = GetDefaultAircraftKneeboardPath(Path.Combine(DCSpath, "Mods", "aircraft", _aircraftModel.AircraftFullName, "Cockpit"), f);
+                                        // Searches under the aircraft's own folder, so the
+                                        // PriorVersion mods folder is followed.
+                                        string var = GetDefaultAircraftKneeboardPath(Path.Combine(_aircraftModel.AircraftPath, "Cockpit"), f);
                                         if (var != null)
                                         {
                                             // Per-variant layout: a KNEEBOARD folder named after
@@ -427,7 +426,7 @@ namespace KneeboardBuilder.Viewmodels
                 {
                     if (SelectedVariant != null)
                     {
-                        string _defvarSearch = GetDefaultAircraftKneeboardPath(Path.Combine(DCSpath, "Mods", "aircraft", SelectedAircraft.AircraftFullName, "Cockpit"), SelectedVariant);
+                        string _defvarSearch = GetDefaultAircraftKneeboardPath(Path.Combine(SelectedAircraft.AircraftPath, "Cockpit"), SelectedVariant);
                         // If no variant folder was found, _defvarSearch is null, this returns
                         // null, and the Default group gets a null GroupPath.
                         string _defKneeboardPath = GetDefaultAircraftKneeboardPath(_defvarSearch, "pages");
@@ -640,7 +639,7 @@ namespace KneeboardBuilder.Viewmodels
                             }
                         }
                     }
-                    // Parameter formats: "Custom,<variant>" and "Default,<full name>,<variant>"
+                    // Parameter formats: "Custom,<variant>" and "Default,<aircraft path>,<variant>"
                     // for multi-variant aircraft; "Custom,<alternate name>" and "Default,<path>"
                     // for single ones.
                     if(a.Variants.Count > 1)
@@ -662,7 +661,7 @@ namespace KneeboardBuilder.Viewmodels
                                 {
                                     Name = "Default Kneeboard",
                                     Command = OpenAircraftFolderCommand,
-                                    CommandParameter = "Default," + a.AircraftFullName + "," + _var,
+                                    CommandParameter = "Default," + a.AircraftPath + "," + _var,
                                     SubMenus = null
  
                                 };

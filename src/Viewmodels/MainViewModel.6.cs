@@ -201,7 +201,10 @@ namespace KneeboardBuilder.Viewmodels
                             outputFile = Path.Combine(completeFolderPath,
                                     outputFolder + "-" + pagecountfill + currentPageCount + ".png");
 
-                            rasterizer.GetPage(desiredXDPI, desiredYDPI, pageNumber).Save(outputFile, ImageFormat.Png);
+                            using (var pageImage = rasterizer.GetPage(desiredXDPI, desiredYDPI, pageNumber))
+                            {
+                                pageImage.Save(outputFile, ImageFormat.Png);
+                            }
 
                             // Progress restarts at 0 for each file. It uses integer division, so
                             // page 1 of 3 reports 33.
@@ -841,10 +844,11 @@ namespace KneeboardBuilder.Viewmodels
                         string copyPath = Path.Combine(newGroupPath, newGroupName + "-" + pageNumberZeros + currentPage + ext);
                         if(ext == ".lua")
                         {
-                            // The tag is the third '-' part of the name, or the first part when
-                            // there are fewer than three. For example, "Charts-003-Brief.lua"
-                            // gives "Brief", and the copy is named "Copy-001~Brief.lua".
-                            var fileNameSplit = Path.GetFileNameWithoutExtension(file.FullName).Split(new char[]{ '-' });
+                            // The tag is the third '-' or '~' part of the name, or the first part
+                            // when there are fewer than three. For example, "Charts-003-Brief.lua"
+                            // and "Charts-003~Brief.lua" give "Brief", and the copy is named
+                            // "Copy-001~Brief.lua".
+                            var fileNameSplit = Path.GetFileNameWithoutExtension(file.FullName).Split(new char[]{ '-', '~' });
                             var tag = "";
                             if (fileNameSplit.Length < 3)
                             {

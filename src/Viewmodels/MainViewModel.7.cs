@@ -289,7 +289,7 @@ namespace KneeboardBuilder.Viewmodels
                     var foundSettings = foundUpdateSettings.FirstOrDefault();
                     updateURL = foundSettings.UpdateUrl;
                     versionURL = foundSettings.VersionUrl;
-                    changeLogURL = foundSettings.UpdateUrl;
+                    changeLogURL = foundSettings.ChangelogUrl;
                 }
 
             }
@@ -586,7 +586,7 @@ namespace KneeboardBuilder.Viewmodels
                     (() =>
                     {
 
-                        return Directory.Exists(DCSpath);
+                        return Directory.Exists(Path.Combine(DCSpath, "Mods", "terrains", "CaucasusBase", "Kneeboard"));
                     })
              );
 
@@ -838,14 +838,14 @@ namespace KneeboardBuilder.Viewmodels
             else if (groupPath.Contains("Default"))
             {
 
-                // Expected shape "Default,<aircraft folder>,<cockpit subfolder pattern>". With
-                // exactly three parts, Mods\aircraft\<part 1>\Cockpit is searched for part 2 and
+                // Expected shape "Default,<aircraft path>,<cockpit subfolder pattern>". With
+                // exactly three parts, <part 1>\Cockpit is searched for part 2 and
                 // then "pages" below it. If part 2 is not found, "pages" directly under Cockpit is
                 // tried.
                 var split = groupPath.Split(',');
                 if (split.Length == 3)
                 {
-                    var documentsSubDirectory = GetDefaultAircraftKneeboardPath(Path.Combine(DCSpath, "Mods", "aircraft", split[1], "Cockpit"), split[2], false);
+                    var documentsSubDirectory = GetDefaultAircraftKneeboardPath(Path.Combine(split[1], "Cockpit"), split[2], false);
                     if (documentsSubDirectory != null)
                     {
 
@@ -857,7 +857,7 @@ namespace KneeboardBuilder.Viewmodels
                     }
                     else
                     {
-                        documentsSubDirectory = GetDefaultAircraftKneeboardPath(Path.Combine(DCSpath, "Mods", "aircraft", split[1], "Cockpit"), "pages", false);
+                        documentsSubDirectory = GetDefaultAircraftKneeboardPath(Path.Combine(split[1], "Cockpit"), "pages", false);
                         if (Directory.Exists(documentsSubDirectory))
                         {
                             Process.Start(documentsSubDirectory);

@@ -1310,13 +1310,13 @@ namespace KneeboardBuilder.Viewmodels
                             try
                             {
                                 // Overwrite is on, so a page changed in Kneeboard is replaced by
-                                // its original. Only AccessViolationException is caught here; IO
-                                // and permission exceptions propagate.
+                                // its original. IO and permission failures are shown and the
+                                // next page is tried.
                                 kneeboardImageOrig.CopyTo(Path.Combine(kneeboardLocation.FullName, kneeboardImageOrig.Name), true);
                             }
-                            catch (AccessViolationException ave)
+                            catch (Exception ave) when (ave is IOException || ave is UnauthorizedAccessException)
                             {
-                                System.Windows.MessageBox.Show(ave.InnerException.ToString(), "Could not restore default kneeboards");
+                                System.Windows.MessageBox.Show(ave.Message, "Could not restore default kneeboards");
                             }
                         }
                     }
