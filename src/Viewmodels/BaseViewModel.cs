@@ -229,7 +229,7 @@ namespace KneeboardBuilder.Viewmodels
             string[] nameList = parentKey.GetSubKeyNames();
             for (int i = 0; i < nameList.Length; i++)
             {
-                RegistryKey regKey = parentKey.OpenSubKey(nameList[i]);
+                using RegistryKey regKey = parentKey.OpenSubKey(nameList[i]);
                 try
                 {
                     if (regKey.GetValue("DisplayName").ToString() == name)
@@ -460,6 +460,7 @@ namespace KneeboardBuilder.Viewmodels
             DirectorySecurity sec = Directory.GetAccessControl(directory);
             FileSystemAccessRule accRule = new FileSystemAccessRule(Environment.UserDomainName + "\\" + Environment.UserName, FileSystemRights.FullControl, AccessControlType.Allow);
             sec.AddAccessRule(accRule);
+            Directory.SetAccessControl(directory, sec);
         }
 
     }

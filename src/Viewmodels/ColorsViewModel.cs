@@ -69,8 +69,7 @@ namespace KneeboardBuilder.Viewmodels
             _DCSpath = _dcsPath;
             LoadCommands();
             LoadProfiles(_configLocation); //Load the profiles from the config file into the viewmodel
-            // At least one profile must be loaded, because the SelectedProfile setter calls
-            // SetCurrentColors, which reads from the profile.
+            // With no profiles saved yet this is null, and SetCurrentColors then sets nothing.
             SelectedProfile = AvailableProfiles.FirstOrDefault();
             SetCurrentColors();
         }
@@ -304,8 +303,10 @@ namespace KneeboardBuilder.Viewmodels
         }
         private void SetCurrentColors()
         {
-            // Requires SelectedProfile to be non-null. Copies the stored channels into the view
+            // Does nothing without a SelectedProfile. Copies the stored channels into the view
             // fields, then derives the hex strings from those fields.
+            if (SelectedProfile == null)
+                return;
             LineA = SelectedProfile.LineColorA;
             LineR = SelectedProfile.LineColorR;
             LineG = SelectedProfile.LineColorG;
@@ -336,7 +337,7 @@ namespace KneeboardBuilder.Viewmodels
         private void SaveProfile()
         {
                     // The Selected*Color hex strings are the source for saving; the R/G/B/A fields
-                    // are not read here. A six- or three-digit string is stored with alpha 0.
+                    // are not read here. A six- or three-digit string is stored opaque.
                     Color initialMapColor = HexToColor(SelectedWaypointColor);
                     SelectedProfile.ObjectColorA = initialMapColor.A;
                     SelectedProfile.ObjectColorB = initialMapColor.B;
@@ -710,17 +711,18 @@ namespace KneeboardBuilder.Viewmodels
                 blue = int.Parse(hexColor.Substring(6, 2), System.Globalization.NumberStyles.AllowHexSpecifier);
             }
             // Six digits are RRGGBB and three digits are RGB with each digit doubled ("F0A" gives
-            // R=255, G=0, B=170). Both leave alpha at 0. A non-hex digit makes int.Parse throw
-            // FormatException.
+            // R=255, G=0, B=170). Both are opaque (alpha 255). A non-hex digit makes int.Parse
+            // throw FormatException.
             if (hexColor.Length == 6)
             {
-
+                alpha = 255;
                 red = int.Parse(hexColor.Substring(0, 2), System.Globalization.NumberStyles.AllowHexSpecifier);
                 green = int.Parse(hexColor.Substring(2, 2), System.Globalization.NumberStyles.AllowHexSpecifier);
                 blue = int.Parse(hexColor.Substring(4, 2), System.Globalization.NumberStyles.AllowHexSpecifier);
             }
             else if (hexColor.Length == 3)
             {
+                alpha = 255;
                 red = int.Parse(hexColor[0].ToString() + hexColor[0].ToString(), System.Globalization.NumberStyles.AllowHexSpecifier);
                 green = int.Parse(hexColor[1].ToString() + hexColor[1].ToString(), System.Globalization.NumberStyles.AllowHexSpecifier);
                 blue = int.Parse(hexColor[2].ToString() + hexColor[2].ToString(), System.Globalization.NumberStyles.AllowHexSpecifier);

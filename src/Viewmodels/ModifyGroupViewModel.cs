@@ -128,9 +128,9 @@ namespace KneeboardBuilder.Viewmodels
             foreach (FileInfo file in dir.GetFiles())
             {
                 string imagePath = file.FullName;
-                // This match is case-sensitive. A .lua file is shown through a same-named image in
+                // This match ignores case. A .lua file is shown through a same-named image in
                 // LuaPreviewImages, otherwise through the bundled placeholder.
-                if (Path.GetExtension(file.FullName) == ".lua")
+                if (Path.GetExtension(file.FullName).ToLower() == ".lua")
                 {
                     if (System.IO.Directory.Exists(Path.Combine(dir.FullName, "LuaPreviewImages")))
                     {
@@ -187,6 +187,7 @@ namespace KneeboardBuilder.Viewmodels
                 Application.Current.Dispatcher.Invoke(new Action(() => RemoveSelectedCommand.RaiseCanExecuteChanged()));
                 Application.Current.Dispatcher.Invoke(new Action(() => MoveSelectedDownCommand.RaiseCanExecuteChanged()));
                 Application.Current.Dispatcher.Invoke(new Action(() => MoveSelectedUpCommand.RaiseCanExecuteChanged()));
+                Application.Current.Dispatcher.Invoke(new Action(() => ImportFilesCommand.RaiseCanExecuteChanged()));
             };
             isBusy = true;
             worker.RunWorkerAsync();
@@ -243,14 +244,14 @@ namespace KneeboardBuilder.Viewmodels
             int fileCount = 0;
             foreach (FileInfo file in dir.GetFiles())
             {
-                // A name with more than two '-' or '.' segments must hold a number in its second
-                // segment, or int.Parse throws. Any other file counts as 0, so a non-empty folder
-                // starts numbering at 1 or higher.
-                string[] splitFileName = file.Name.Split('-', '.');
+                // The number is the last '-' segment of the name before any '~' tag and the
+                // extension, so a dash in the group name does not count. Any other file counts as 0,
+                // so a non-empty folder starts numbering at 1 or higher.
+                string[] splitFileName = Path.GetFileNameWithoutExtension(file.Name).Split('~')[0].Split('-');
                 var test = 0;
-                if (splitFileName.Length > 2)
+                if (splitFileName.Length > 1)
                 {
-                    test = int.Parse(splitFileName[1]);
+                    int.TryParse(splitFileName.Last(), out test);
                 }
                 if (test >= fileCount)
                 {
@@ -279,11 +280,13 @@ namespace KneeboardBuilder.Viewmodels
 
                 var newFileName = Path.Combine(SelectedGroupModel.GroupPath, SelectedGroupModel.GroupName + "-" + fileFormattedNumber + fileCount + fileType);
                 // File.Copy does not overwrite, and the numbering above keeps new names clear of
-                // existing numbered ones.
+                // existing numbered ones. The file joins the list as it stands, so earlier
+                // removals and reordering are kept.
                 File.Copy(filePath, newFileName);
+                if (ValidExtensions.Contains(fileType))
+                    GroupFiles.Add(new ImageModel { FullFileName = Path.GetFileNameWithoutExtension(newFileName), FileName = Path.GetFileName(newFileName), ImagePath = newFileName, FilePath = newFileName });
                 fileCount += 1;
             }
-            LoadData(SelectedGroupModel, false);
         }
 
         /// <summary>
@@ -329,12 +332,12 @@ namespace KneeboardBuilder.Viewmodels
         }
 
         /// <summary>
-        /// Each item moves one place, in the order given; an item already at the end stays where it
-        /// is.
+        /// Each item moves one place, the lowest first so adjacent items move together; an item
+        /// already at the end stays where it is.
         /// </summary>
         private void MoveSelectedDown(IEnumerable<ImageModel> _images)
         {
-            foreach (var item in _images)
+            foreach (var item in _images.OrderByDescending(i => GroupFiles.IndexOf(i)))
             {
                 int x = GroupFiles.IndexOf(item);
                 if (x != GroupFiles.Count - 1)
@@ -344,7 +347,7 @@ namespace KneeboardBuilder.Viewmodels
 
         private void MoveSelectedUp(IEnumerable<ImageModel> _images)
         {
-            foreach (var item in _images)
+            foreach (var item in _images.OrderBy(i => GroupFiles.IndexOf(i)))
             {
                 int x = GroupFiles.IndexOf(item);
                 if (x != 0)
@@ -387,7 +390,7 @@ namespace KneeboardBuilder.Viewmodels
             ImportFilesCommand = new DelegateCommand(() =>
             {
                 BrowseFolder(Environment.GetFolderPath(Environment.SpecialFolder.Personal));
-            }, () => { return true; });
+            }, () => { return !isBusy; });
             MoveUpCommand = new DelegateCommand(() =>
             {
                 MoveUp();

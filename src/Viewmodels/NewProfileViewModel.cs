@@ -231,11 +231,11 @@ namespace KneeboardBuilder.Viewmodels
             {
                 foreach (string path in openFileDialog.FileNames)
                 {
-                    // A file whose name already exists in _imagePath makes File.Copy throw. After
-                    // the copy, the list is rebuilt and the first image is selected.
+                    // A file whose name already exists in _imagePath is skipped, so the image there
+                    // is kept. After the copy, the list is rebuilt and the first image is selected.
                     FileInfo f = new FileInfo(path);
 
-                    if (f.Exists)
+                    if (f.Exists && !File.Exists(Path.Combine(_imagePath, f.Name)))
                         File.Copy(f.FullName, Path.Combine(_imagePath, f.Name));
                 }
 

@@ -250,7 +250,7 @@ namespace KneeboardBuilder.Viewmodels
             {
                 ProfileModel temp = (ProfileModel)p;
                 // Lite mode has no Profiles item, so the lookup below is skipped. No profile is
-                // applied; only the balloon is shown.
+                // applied, so no balloon is shown either.
                 if (!LiteMode)
                 {
                     SetProfile((ProfileModel)p);
@@ -318,6 +318,8 @@ namespace KneeboardBuilder.Viewmodels
                         } 
                     }
                 }
+                if (LiteMode)
+                    return;
                 string BalloonTipTitle = temp.ProfileName + " Profile";
                 string BalloonTipText = "Set for " + temp.AircraftName;
                 if (temp.AircraftName == "All")

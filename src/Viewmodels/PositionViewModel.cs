@@ -105,9 +105,10 @@ namespace KneeboardBuilder.Viewmodels
                     ImageList.Add(Model);
                 }
             }
-            // Choosing the first image also writes its FilePath into the selected profile through
-            // the SelectedImage setter. An empty folder leaves SelectedImage null.
-            SelectedImage = ImageList.FirstOrDefault();
+            // A selected profile gets its own image again, as in the SelectedProfile setter, so the
+            // SelectedImage setter writes back the path it holds; without a profile the first image
+            // is chosen. An empty folder leaves SelectedImage null.
+            SelectedImage = ImageList.FirstOrDefault(x => SelectedProfile == null || x.FilePath == SelectedProfile.ImagePath);
 
         }
         private ObservableCollection<AircraftModel> LoadAircraft(ObservableCollection<AircraftModel> _availableAircraft)
@@ -1213,9 +1214,9 @@ namespace KneeboardBuilder.Viewmodels
         }
 
         /// <summary>
-        /// Parses "#AARRGGBB", "#RRGGBB" or "#RGB", with the '#' optional. "#FF6400FF" gives A 255,
-        /// R 100, G 0, B 255. Any other length returns all zeros, and non-hex digits make int.Parse
-        /// throw.
+        /// Parses "#AARRGGBB", "#RRGGBB" or "#RGB", with the '#' optional; the last two are opaque.
+        /// "#FF6400FF" gives A 255, R 100, G 0, B 255. Any other length returns all zeros, and
+        /// non-hex digits make int.Parse throw.
         /// </summary>
         public static Color HexToColor(string hexColor)
         {
@@ -1238,6 +1239,7 @@ namespace KneeboardBuilder.Viewmodels
             if (hexColor.Length == 6)
             {
                 //iOS Color: #RRGGBB
+                a = 255;
                 r = int.Parse(hexColor.Substring(0, 2), System.Globalization.NumberStyles.AllowHexSpecifier);
                 g = int.Parse(hexColor.Substring(2, 2), System.Globalization.NumberStyles.AllowHexSpecifier);
                 b = int.Parse(hexColor.Substring(4, 2), System.Globalization.NumberStyles.AllowHexSpecifier);
@@ -1245,6 +1247,7 @@ namespace KneeboardBuilder.Viewmodels
             else if (hexColor.Length == 3)
             {
                 //Short Hand Color: #RGB
+                a = 255;
                 r = int.Parse(hexColor[0].ToString() + hexColor[0], System.Globalization.NumberStyles.AllowHexSpecifier);
                 g = int.Parse(hexColor[1].ToString() + hexColor[1], System.Globalization.NumberStyles.AllowHexSpecifier);
                 b = int.Parse(hexColor[2].ToString() + hexColor[2], System.Globalization.NumberStyles.AllowHexSpecifier);
@@ -1300,7 +1303,8 @@ namespace KneeboardBuilder.Viewmodels
                 {
                     ProfileName = "Legacy",
                     ProfilePath = Path.Combine("Config", "All", "Legacy.prof"),
-                    ImagePath = ImageList.FirstOrDefault().FilePath,
+                    AircraftName = "All",
+                    ImagePath = ImageList.FirstOrDefault()?.FilePath,
 
                     // order is important here, at least until we can get _dcsX and _dcsY outside 
                     // of the textbox update process
@@ -1619,17 +1623,17 @@ namespace KneeboardBuilder.Viewmodels
         } 
 
         /// <summary>
-        /// Copies the editor's fields into SelectedProfile and writes it. SelectedImage and
-        /// SaveComplete must be set, since both are dereferenced.
+        /// Copies the editor's fields into SelectedProfile and writes it. SaveComplete must be set,
+        /// since it is dereferenced; without a SelectedImage the stored image path is kept.
         /// </summary>
         public void SaveProfile()
         {
-            // The path is built before AircraftName is reassigned below, so it uses the name the
-            // profile already held.
+            // The path and the aircraft stay the profile's own: a save prompted by switching
+            // aircraft runs after SelectedAircraft has already changed.
             SelectedProfile.ProfilePath = Path.Combine("Config", SelectedProfile.AircraftName, SelectedProfile.ProfileName + ".prof");
-            SelectedProfile.ImagePath = SelectedImage.FilePath;
+            SelectedProfile.ImagePath = SelectedImage?.FilePath ?? SelectedProfile.ImagePath;
 
-            SelectedProfile.AircraftName = SelectedAircraft.AircraftFullName;
+            SelectedProfile.AircraftName = SelectedProfile.AircraftName ?? SelectedAircraft.AircraftFullName;
             SelectedProfile.KneeX = KneeX;
             SelectedProfile.KneeY = KneeY;
             SelectedProfile.KneePosX = KneePosX;
@@ -1664,12 +1668,12 @@ namespace KneeboardBuilder.Viewmodels
             SelectedProfile.LineColorG = lineColor.G;
             SelectedProfile.LineColorR = lineColor.R;
 
-            // Only one default per aircraft list. Every other profile in the list loses the flag
-            // and is re-saved at once.
+            // Only one default per aircraft. Every other profile of this profile's aircraft loses
+            // the flag and is re-saved at once.
             if (DefaultProfile)
             {
                 SelectedProfile.DefaultProfile = DefaultProfile;
-                foreach (var profile in AvailableProfilesForSelectedAircraft)
+                foreach (var profile in AvailableProfiles.Where(x => x.AircraftName == SelectedProfile.AircraftName))
                 {
                     if (profile != SelectedProfile)
                     {
@@ -1711,6 +1715,9 @@ namespace KneeboardBuilder.Viewmodels
                         File.Delete(SelectedProfile.ProfilePath);
                     }
 
+                    // The deleted profile's unsaved edits are dropped, so the reload below does not
+                    // offer to save it again.
+                    ProfileModified = false;
                     AvailableProfiles.Remove(SelectedProfile);
                     LoadAvailableProfilesForAircraft();
                     OnProfileChanged();
@@ -1856,7 +1863,7 @@ namespace KneeboardBuilder.Viewmodels
             {
                 ProfileName = NewProfileViewModel.NewProfileName,
                 ProfilePath = Path.Combine("Config", SelectedAircraft.AircraftFullName, NewProfileViewModel.NewProfileName + ".prof"),
-                ImagePath = NewProfileViewModel.SelectedImage.FilePath,
+                ImagePath = NewProfileViewModel.SelectedImage?.FilePath,
 
                 AircraftName = SelectedAircraft.AircraftFullName,
 
@@ -1921,11 +1928,10 @@ namespace KneeboardBuilder.Viewmodels
                 foreach (var file in fileExplorer.FileNames)
                 {
                     var fileInfo = new FileInfo(file);
-                    if (fileInfo.Exists)
+                    if (fileInfo.Exists && !File.Exists(Path.Combine(_imagePath, fileInfo.Name)))
                     {
-                        // File.Copy does not overwrite, so importing a name already in _imagePath
-                        // throws IOException. The reload afterwards copies every image to the temp
-                        // folder again.
+                        // A name already in _imagePath is skipped, so the image there is kept. The
+                        // reload afterwards copies every image to the temp folder again.
                         File.Copy(fileInfo.FullName, Path.Combine(_imagePath, fileInfo.Name));
                     }
                 }
