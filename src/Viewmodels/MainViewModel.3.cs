@@ -363,8 +363,14 @@ namespace KneeboardBuilder.Viewmodels
         private static void ReplaceSpecialAircraftKneeboardFiles(string initpath, string _startString, string _endString, string[] _replacementString = null)
         {
             // The cut and the insert both work on a temp copy. The original is replaced only by
-            // the final copy, which overwrites it, and the temp file is then deleted.
+            // the final copy, which overwrites it, and the temp file is then deleted. A failed cut
+            // leaves the original untouched.
             string result = RemoveFileParagraph(initpath, _startString, _endString);
+            if (result == null)
+            {
+                return;
+            }
+
             if (_replacementString != null)
             {
                 UpdateTmpFileMultipleLines(result, _replacementString);
@@ -380,7 +386,7 @@ namespace KneeboardBuilder.Viewmodels
         /// <param name="_filePath">Path to the file to read</param>
         /// <param name="_startLine">First line of the paragraph to remove</param>
         /// <param name="_endLine">Last line of the paragraph to remove</param>
-        /// <returns>Path to the temporary file</returns>
+        /// <returns>Path to the temporary file, or null when reading or writing failed</returns>
         private static string RemoveFileParagraph(string _filePath, string _startLine, string _endLine)
         {
             // Copies the file line by line into a temporary file and drops every line from an
@@ -394,8 +400,8 @@ namespace KneeboardBuilder.Viewmodels
 
             try
             {
-                StreamWriter writer = File.AppendText(tmpFile);
-                StreamReader reader = new StreamReader(_filePath);
+                using StreamWriter writer = File.AppendText(tmpFile);
+                using StreamReader reader = new StreamReader(_filePath);
                 while ((line = reader.ReadLine()) != null)
                 {
                     // The start test comes first, so a second start line met while already
@@ -422,6 +428,7 @@ namespace KneeboardBuilder.Viewmodels
             catch (Exception ex)
             {
                 Xceed.Wpf.Toolkit.MessageBox.Show(ex.Message);
+                return null;
             }
 
             return tmpFile;
@@ -472,7 +479,7 @@ namespace KneeboardBuilder.Viewmodels
                         // Both the start marker and the "}" end marker must match whole lines
                         // exactly. The block between them is replaced by one dofile line that
                         // loads the custom device declaration.
-                        ReplaceSpecialAircraftKneeboardFiles(path, "--/ N / feb 2014", "}", mig21replacement);
+                        ReplaceSpecialAircraftKneeboardFiles(path, "--/N/ feb 2014", "}", mig21replacement);
                     }
                     else if (_aircraftname.ToLower() == "ajs37")
                     {
@@ -557,9 +564,13 @@ namespace KneeboardBuilder.Viewmodels
                 }
                 else
                 {
-                    // The original is restored before inserting, so the insert always starts from
-                    // the unmodified file.
-                    RestoreDefaultFile(_deviceInitPath, _backupDeviceInitPath);
+                    // The original is copied back before inserting, so the insert always starts
+                    // from the unmodified file. The backup is kept, so later runs and the restore
+                    // in lite mode still have the original.
+                    if (File.Exists(_backupDeviceInitPath))
+                    {
+                        File.Copy(_backupDeviceInitPath, _deviceInitPath, true);
+                    }
 
                     // Both lines are compared as exact text. The leading spaces and tab are part
                     // of the match and must not change.
@@ -792,7 +803,9 @@ namespace KneeboardBuilder.Viewmodels
                     {
                         if (Directory.Exists(Path.Combine(_dcsPath, "Mods", "aircraft", aircraftname)))
                         {
-                            SetupKneeboard(_dcsPath, _dcsSavedGamesPath, aircraftname, _selectedProfile);
+                            // An aircraft with a module folder of its own is set up like any other
+                            // aircraft, under its name without the suffix.
+                            SetupKneeboard(_dcsPath, _dcsSavedGamesPath, aircraftname.Replace(" (FC3)", ""), _selectedProfile);
                         }
                         else
                         {
@@ -808,7 +821,7 @@ namespace KneeboardBuilder.Viewmodels
                     {
                         if (Directory.Exists(Path.Combine(_dcsPath, "Mods", "aircraft", aircraftname)))
                         {
-                            SetupKneeboard(_dcsPath, _dcsSavedGamesPath, aircraftname, _selectedProfile);
+                            SetupKneeboard(_dcsPath, _dcsSavedGamesPath, aircraftname.Replace(" (FC3)", ""), _selectedProfile);
                         }
                         else
                         {
@@ -822,7 +835,7 @@ namespace KneeboardBuilder.Viewmodels
                     {
                         if (Directory.Exists(Path.Combine(_dcsPath, "Mods", "aircraft", aircraftname)))
                         {
-                            SetupKneeboard(_dcsPath, _dcsSavedGamesPath, aircraftname, _selectedProfile);
+                            SetupKneeboard(_dcsPath, _dcsSavedGamesPath, aircraftname.Replace(" (FC3)", ""), _selectedProfile);
                         }
                         else
                         {
@@ -836,7 +849,7 @@ namespace KneeboardBuilder.Viewmodels
                     {
                         if (Directory.Exists(Path.Combine(_dcsPath, "Mods", "aircraft", aircraftname)))
                         {
-                            SetupKneeboard(_dcsPath, _dcsSavedGamesPath, aircraftname, _selectedProfile);
+                            SetupKneeboard(_dcsPath, _dcsSavedGamesPath, aircraftname.Replace(" (FC3)", ""), _selectedProfile);
                         }
                         else
                         {
@@ -850,7 +863,7 @@ namespace KneeboardBuilder.Viewmodels
                     {
                         if (Directory.Exists(Path.Combine(_dcsPath, "Mods", "aircraft", aircraftname)))
                         {
-                            SetupKneeboard(_dcsPath, _dcsSavedGamesPath, aircraftname, _selectedProfile);
+                            SetupKneeboard(_dcsPath, _dcsSavedGamesPath, aircraftname.Replace(" (FC3)", ""), _selectedProfile);
                         }
                         else
                         {
@@ -864,7 +877,7 @@ namespace KneeboardBuilder.Viewmodels
                     {
                         if (Directory.Exists(Path.Combine(_dcsPath, "Mods", "aircraft", aircraftname)))
                         {
-                            SetupKneeboard(_dcsPath, _dcsSavedGamesPath, aircraftname, _selectedProfile);
+                            SetupKneeboard(_dcsPath, _dcsSavedGamesPath, aircraftname.Replace(" (FC3)", ""), _selectedProfile);
                         }
                         else
                         {
@@ -878,7 +891,7 @@ namespace KneeboardBuilder.Viewmodels
                     {
                         if (Directory.Exists(Path.Combine(_dcsPath, "Mods", "aircraft", aircraftname)))
                         {
-                            SetupKneeboard(_dcsPath, _dcsSavedGamesPath, aircraftname, _selectedProfile);
+                            SetupKneeboard(_dcsPath, _dcsSavedGamesPath, aircraftname.Replace(" (FC3)", ""), _selectedProfile);
                         }
                         else
                         {
@@ -892,7 +905,7 @@ namespace KneeboardBuilder.Viewmodels
                     {
                         if (Directory.Exists(Path.Combine(_dcsPath, "Mods", "aircraft", aircraftname)))
                         {
-                            SetupKneeboard(_dcsPath, _dcsSavedGamesPath, aircraftname, _selectedProfile);
+                            SetupKneeboard(_dcsPath, _dcsSavedGamesPath, aircraftname.Replace(" (FC3)", ""), _selectedProfile);
                         }
                         else
                         {

@@ -256,7 +256,7 @@ namespace KneeboardBuilder.Viewmodels
             {
                 try
                 {
-                    var deviceInitStreamWriter = File.AppendText(deviceInitTmpPath);
+                    using var deviceInitStreamWriter = File.AppendText(deviceInitTmpPath);
                     var iCounter = 0;
                     // Every aircraft in the list is handled, and the completion message is shown
                     // once at the end. Folder paths are built from the display name without its "
@@ -266,7 +266,7 @@ namespace KneeboardBuilder.Viewmodels
                     // Both branches read the backup, never the live file. Running the patch again
                     // therefore starts from the original text and does not stack a second redirect
                     // onto an already patched file.
-                    var deviceInitStreamReader = new StreamReader(deviceInitBackupPath);
+                    using var deviceInitStreamReader = new StreamReader(deviceInitBackupPath);
                     while ((line = deviceInitStreamReader.ReadLine()) != null)
                     {
                         // This branch patches by zero-based line index, not by text, so it depends
@@ -304,16 +304,17 @@ namespace KneeboardBuilder.Viewmodels
                 catch (Exception e)
                 {
                     MessageBox.Show(e.Message);
+                    return;
                 }
             }
             else
             {
                 try
                 {
-                    var deviceInitStreamWriter = File.AppendText(deviceInitTmpPath);
+                    using var deviceInitStreamWriter = File.AppendText(deviceInitTmpPath);
                     var iCounter = 0;
                     string line;
-                    var deviceInitStreamReader = new StreamReader(deviceInitBackupPath);
+                    using var deviceInitStreamReader = new StreamReader(deviceInitBackupPath);
                     while ((line = deviceInitStreamReader.ReadLine()) != null)
                     {
                         // Matching is on the whole line exactly as written. A variant with other
@@ -355,6 +356,7 @@ namespace KneeboardBuilder.Viewmodels
                 catch (Exception e)
                 {
                     MessageBox.Show(e.Message);
+                    return;
                 }
             }
 
@@ -391,10 +393,10 @@ namespace KneeboardBuilder.Viewmodels
 
             try
             {
-                var deviceInitStreamWriter = File.AppendText(deviceInitTmpPath);
+                using var deviceInitStreamWriter = File.AppendText(deviceInitTmpPath);
                 var iCounter = 0;
                 string line;
-                var deviceInitStreamReader = new StreamReader(_backupPath);
+                using var deviceInitStreamReader = new StreamReader(_backupPath);
                 while ((line = deviceInitStreamReader.ReadLine()) != null)
                 {
                     switch (line)
@@ -466,6 +468,7 @@ namespace KneeboardBuilder.Viewmodels
             catch (Exception e)
             {
                 MessageBox.Show(e.Message);
+                return;
             }
 
 
@@ -506,11 +509,11 @@ namespace KneeboardBuilder.Viewmodels
 
             try
             {
-                var entryInitStreamWriter = File.AppendText(entryInitTmpPath);
+                using var entryInitStreamWriter = File.AppendText(entryInitTmpPath);
                 var iCounter = 0;
                 string line;
                 // Reads entry_original.lua, so repeated runs rewrite from the first saved copy.
-                var entryStreamReader = new StreamReader(entryPathBackup);
+                using var entryStreamReader = new StreamReader(entryPathBackup);
                 while ((line = entryStreamReader.ReadLine()) != null)
                 {
                     switch (line)
@@ -572,6 +575,7 @@ namespace KneeboardBuilder.Viewmodels
             catch (Exception e)
             {
                 MessageBox.Show(e.Message);
+                return;
             }
 
 
@@ -616,12 +620,12 @@ namespace KneeboardBuilder.Viewmodels
                 }
                 try
                 {
-                    var deviceInitStreamWriter = File.AppendText(deviceInitTmpPath);
+                    using var deviceInitStreamWriter = File.AppendText(deviceInitTmpPath);
                     var iCounter = 0;
                     string line;
                     // Reads the stock common script directly. None of the methods here write to
                     // it, so each run starts from the stock text.
-                    var deviceInitStreamReader = new StreamReader(dcsPath);
+                    using var deviceInitStreamReader = new StreamReader(dcsPath);
                     while ((line = deviceInitStreamReader.ReadLine()) != null)
                     {
                         switch (line)
@@ -650,6 +654,7 @@ namespace KneeboardBuilder.Viewmodels
                 catch (Exception e)
                 {
                     MessageBox.Show(e.Message);
+                    return;
                 }
 
                 if (File.Exists(deviceInitPath))
@@ -682,10 +687,10 @@ namespace KneeboardBuilder.Viewmodels
                 var customInitTmpPath = CreateTmpFile();
                 try
                 {
-                    var customInitStreamWriter = File.AppendText(customInitTmpPath);
+                    using var customInitStreamWriter = File.AppendText(customInitTmpPath);
                     var iCounter = 0;
                     string line;
-                    var customInitStreamReader = new StreamReader(initPathDcs);
+                    using var customInitStreamReader = new StreamReader(initPathDcs);
                     while ((line = customInitStreamReader.ReadLine()) != null)
                     {
                         switch (line)
@@ -762,6 +767,7 @@ namespace KneeboardBuilder.Viewmodels
                 catch (Exception e)
                 {
                     MessageBox.Show(e.Message);
+                    return;
                 }
 
                 if (File.Exists(initPathCustom))
@@ -826,7 +832,10 @@ namespace KneeboardBuilder.Viewmodels
                     // The profile lines go first and the stock script is appended after them, so
                     // the locals are declared before the copied code runs.
                     UpdateTmpFileMultipleLines(viewportHandlingFileTempPath, initText);
-                    UpdateTmpFileWithOldFile(viewportHandlingFileTempPath, customViewportHandlingDcsPath);
+                    if (!UpdateTmpFileWithOldFile(viewportHandlingFileTempPath, customViewportHandlingDcsPath))
+                    {
+                        return;
+                    }
                     // File.Delete does not throw when the file is missing, so the first write into
                     // a new config folder needs no existence check.
                     File.Delete(viewportHandlingPath);
@@ -883,7 +892,10 @@ namespace KneeboardBuilder.Viewmodels
                 // UpdateTmpFileWithOldObjectsFile rather than the helper used for
                 // ViewportHandling.
                 UpdateTmpFileMultipleLines(objectsPageFileTempPath, initText);
-                UpdateTmpFileWithOldObjectsFile(objectsPageFileTempPath, objectsPageDcsPath);
+                if (!UpdateTmpFileWithOldObjectsFile(objectsPageFileTempPath, objectsPageDcsPath))
+                {
+                    return;
+                }
 
                 if (File.Exists(objectsPagePath))
                 {

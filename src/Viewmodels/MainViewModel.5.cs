@@ -52,7 +52,10 @@ namespace KneeboardBuilder.Viewmodels
                         ""
                     };
                 UpdateTmpFileMultipleLines(tmpKneeboardFile, lines);
-                UpdateTmpFileWithOldOverlayFile(tmpKneeboardFile, origPath);
+                if (!UpdateTmpFileWithOldOverlayFile(tmpKneeboardFile, origPath))
+                {
+                    return;
+                }
                 if (File.Exists(kneeboardFile))
                 {
                     File.Delete(kneeboardFile);
@@ -60,18 +63,17 @@ namespace KneeboardBuilder.Viewmodels
                 File.Copy(tmpKneeboardFile, kneeboardFile);
                 DeleteTmpFile(tmpKneeboardFile);
 
-                // Both masks are copied to the same custom_overlay_mask.lua, whatever aircraftName
-                // is. When both source files exist, the MiG-21 mask is copied last and is the one
-                // that remains.
+                // Each aircraft gets its own mask as custom_overlay_mask.lua: the AJS37 mask for
+                // AJS37 and the MiG-21 mask for MiG-21bis.
                 string ajs37ovMask;
                 BaseViewModel.PathDict.TryGetValue("ajs37overlaymask", out ajs37ovMask);
-                if (File.Exists(ajs37ovMask))
+                if (aircraftName == "AJS37" && File.Exists(ajs37ovMask))
                 {
                     File.Copy(ajs37ovMask, Path.Combine(configPath.FullName, "custom_overlay_mask.lua"), true);
                 }
                 string mig21ovMask;
                 BaseViewModel.PathDict.TryGetValue("mig-21bisoverlaymask", out mig21ovMask);
-                if (File.Exists(mig21ovMask))
+                if (aircraftName.ToLower() == "mig-21bis" && File.Exists(mig21ovMask))
                 {
                     File.Copy(mig21ovMask, Path.Combine(configPath.FullName, "custom_overlay_mask.lua"), true);
                 }
@@ -79,17 +81,18 @@ namespace KneeboardBuilder.Viewmodels
         }
         /// <summary>
         /// This appends currentFile to tmpFile line by line and rewrites three exact lines. A line
-        /// that differs in any whitespace is copied unchanged.
+        /// that differs in any whitespace is copied unchanged. Returns false when reading or
+        /// writing fails.
         /// </summary>
-        static private void UpdateTmpFileWithOldObjectsFile(string tmpFile, string currentFile)
+        static private bool UpdateTmpFileWithOldObjectsFile(string tmpFile, string currentFile)
         {
             try
             {
-                StreamWriter sw = File.AppendText(tmpFile);
+                using StreamWriter sw = File.AppendText(tmpFile);
 
                 int lineNumber = 0;
                 string line;
-                StreamReader sr = new StreamReader(currentFile);
+                using StreamReader sr = new StreamReader(currentFile);
                 while ((line = sr.ReadLine()) != null)
                 {
                     if (line != null)
@@ -122,29 +125,30 @@ namespace KneeboardBuilder.Viewmodels
 
                 sw.Flush();
                 sw.Close();
-                
+                return true;
             }
             catch (Exception ex)
             {
-                // Errors are shown to the user but not rethrown. The caller carries on and copies
-                // whatever was written to the temporary file before the failure.
+                // Errors are shown to the user but not rethrown. The caller gets false and keeps
+                // its file instead of copying the partly written temporary file over it.
                 MessageBox.Show(ex.Message);
+                return false;
             }
         }
 
         /// <summary>
         /// This appends currentFile to tmpFile. Only the exact flight_plan_line material line is
-        /// rewritten to use LINE_COLOR.
+        /// rewritten to use LINE_COLOR. Returns false when reading or writing fails.
         /// </summary>
-        static private void UpdateTmpFileWithOldOverlayFile(string tmpFile, string currentFile)
+        static private bool UpdateTmpFileWithOldOverlayFile(string tmpFile, string currentFile)
         {
             try
             {
-                StreamWriter sw = File.AppendText(tmpFile);
+                using StreamWriter sw = File.AppendText(tmpFile);
 
                 int lineNumber = 0;
                 string line;
-                StreamReader sr = new StreamReader(currentFile);
+                using StreamReader sr = new StreamReader(currentFile);
                 while ((line = sr.ReadLine()) != null)
                 {
                     if (line != null && line == "flight_plan_line.material\t\t= TST")
@@ -162,11 +166,12 @@ namespace KneeboardBuilder.Viewmodels
 
                 sw.Flush();
                 sw.Close();
-
+                return true;
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                return false;
             }
         }
 
@@ -181,20 +186,20 @@ namespace KneeboardBuilder.Viewmodels
             try
             {
                 // Every key is read before any value is written back. A key missing from the old
-                // file makes its Value access throw NullReferenceException, which is caught, so no
-                // setting is carried over at all.
-                var strDPI = config.AppSettings.Settings["DpiSetting"].Value;
-                var strDCSpath = config.AppSettings.Settings["DCSpath"].Value;
-                var strSavedGamesDCSpath = config.AppSettings.Settings["SavedGamesPath"].Value;
+                // file reads as null and is skipped below, so the other settings are still carried
+                // over.
+                var strDPI = config.AppSettings.Settings["DpiSetting"]?.Value;
+                var strDCSpath = config.AppSettings.Settings["DCSpath"]?.Value;
+                var strSavedGamesDCSpath = config.AppSettings.Settings["SavedGamesPath"]?.Value;
                 // Settings
-                var strPriorVersion = config.AppSettings.Settings["PriorVersion"].Value;
-                var strPriorComponents = config.AppSettings.Settings["PriorComponents"].Value;
-                var strAllowUpdate = config.AppSettings.Settings["AllowUpdate"].Value;
-                var strNotifications = config.AppSettings.Settings["Notifications"].Value;
-                var strOpenBeta = config.AppSettings.Settings["OpenBeta"].Value;
-                var strKeepClear = config.AppSettings.Settings["KeepClear"].Value;
-                var strMig21KeepClear = config.AppSettings.Settings["Mig21KeepClear"].Value;
-                var strMig21Kneeboard = config.AppSettings.Settings["UseDefaultKneeboardMig21"].Value;
+                var strPriorVersion = config.AppSettings.Settings["PriorVersion"]?.Value;
+                var strPriorComponents = config.AppSettings.Settings["PriorComponents"]?.Value;
+                var strAllowUpdate = config.AppSettings.Settings["AllowUpdate"]?.Value;
+                var strNotifications = config.AppSettings.Settings["Notifications"]?.Value;
+                var strOpenBeta = config.AppSettings.Settings["OpenBeta"]?.Value;
+                var strKeepClear = config.AppSettings.Settings["KeepClear"]?.Value;
+                var strMig21KeepClear = config.AppSettings.Settings["Mig21KeepClear"]?.Value;
+                var strMig21Kneeboard = config.AppSettings.Settings["UseDefaultKneeboardMig21"]?.Value;
 
                 // DpiSetting, DCSpath and SavedGamesPath are skipped only when null or empty, so a
                 // whitespace-only value is still copied. The keys below are also skipped when they
@@ -286,7 +291,10 @@ namespace KneeboardBuilder.Viewmodels
                         $"local mdir = '{currentTempDir}'"
                         };
                     UpdateTmpFileMultipleLines(tmpFile, lines);
-                    UpdateTmpFileWithOldObjectsFile(tmpFile, origPath);
+                    if (!UpdateTmpFileWithOldObjectsFile(tmpFile, origPath))
+                    {
+                        return;
+                    }
 
                     File.Delete(origPath);
                     File.Copy(tmpFile, origPath);
@@ -430,11 +438,11 @@ namespace KneeboardBuilder.Viewmodels
                 string tmpKneeboardFile = CreateTmpFile();
                 try
                 {
-                    StreamWriter sw = File.AppendText(tmpKneeboardFile);
+                    using StreamWriter sw = File.AppendText(tmpKneeboardFile);
 
                     int lineNumber = 0;
                     string line;
-                    StreamReader sr = new StreamReader(origPath);
+                    using StreamReader sr = new StreamReader(origPath);
                     while ((line = sr.ReadLine()) != null)
                     {
                         if (line != null)
@@ -471,9 +479,10 @@ namespace KneeboardBuilder.Viewmodels
                 }
                 catch (Exception ex)
                 {
-                    // A failure is only reported here. The copy below still runs with a partly
-                    // written temporary file.
+                    // A failure is reported and the existing file is kept, so no partly written
+                    // temporary file is copied over it.
                     MessageBox.Show(ex.Message);
+                    return;
                 }
 
 
@@ -504,11 +513,11 @@ namespace KneeboardBuilder.Viewmodels
                 string tmpKneeboardFile = CreateTmpFile();
                 try
                 {
-                    StreamWriter sw = File.AppendText(tmpKneeboardFile);
+                    using StreamWriter sw = File.AppendText(tmpKneeboardFile);
 
                     int lineNumber = 0;
                     string line;
-                    StreamReader sr = new StreamReader(origPath);
+                    using StreamReader sr = new StreamReader(origPath);
                     while ((line = sr.ReadLine()) != null)
                     {
                         if (line != null)
@@ -544,6 +553,7 @@ namespace KneeboardBuilder.Viewmodels
                 catch (Exception ex)
                 {
                     MessageBox.Show(ex.Message);
+                    return;
                 }
 
                 if (File.Exists(kneeboardFile))
@@ -586,11 +596,11 @@ namespace KneeboardBuilder.Viewmodels
 
                     try
                     {
-                        StreamWriter sw = File.AppendText(tmpKneeboardFile);
+                        using StreamWriter sw = File.AppendText(tmpKneeboardFile);
 
                         int lineNumber = 0;
                         string line;
-                        StreamReader sr = new StreamReader(origPath);
+                        using StreamReader sr = new StreamReader(origPath);
                         while ((line = sr.ReadLine()) != null)
                         {
                             // This is the only rewrite here that matches on Contains. The other
@@ -619,6 +629,7 @@ namespace KneeboardBuilder.Viewmodels
                     catch (Exception ex)
                     {
                         MessageBox.Show(ex.Message);
+                        return;
                     }
 
                     // File.Delete does not throw when the file is absent, so no existence check is
@@ -656,7 +667,10 @@ namespace KneeboardBuilder.Viewmodels
                         "local scale = .5"
                     };
                 UpdateTmpFileMultipleLines(tmpObjectsFile, lines);
-                UpdateTmpFileWithOldMig21ObjectsFile(tmpObjectsFile, defaultPath);
+                if (!UpdateTmpFileWithOldMig21ObjectsFile(tmpObjectsFile, defaultPath))
+                {
+                    return;
+                }
 
                 if (File.Exists(origPath))
                 {
@@ -671,17 +685,17 @@ namespace KneeboardBuilder.Viewmodels
 
         /// <summary>
         /// Both sizes in each waypoint-name stringdefs line are multiplied by scale, which the
-        /// caller's header declares.
+        /// caller's header declares. Returns false when reading or writing fails.
         /// </summary>
-        static private void UpdateTmpFileWithOldMig21ObjectsFile(string tmpFile, string currentFile)
+        static private bool UpdateTmpFileWithOldMig21ObjectsFile(string tmpFile, string currentFile)
         {
             try
             {
-                StreamWriter sw = File.AppendText(tmpFile);
+                using StreamWriter sw = File.AppendText(tmpFile);
 
                 int lineNumber = 0;
                 string line;
-                StreamReader sr = new StreamReader(currentFile);
+                using StreamReader sr = new StreamReader(currentFile);
                 while ((line = sr.ReadLine()) != null)
                 {
                     if (line != null)
@@ -709,11 +723,12 @@ namespace KneeboardBuilder.Viewmodels
 
                 sw.Flush();
                 sw.Close();
-
+                return true;
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                return false;
             }
         }
 
@@ -746,7 +761,10 @@ namespace KneeboardBuilder.Viewmodels
                         "userPath = lfs.writedir()..'Data\\\\KneeboardData\\\\'"
                         };
                     UpdateTmpFileMultipleLines(tmpEventFile, lines);
-                    UpdateTmpFileWithOldandNewObjects(tmpEventFile, origPath);
+                    if (!UpdateTmpFileWithOldandNewObjects(tmpEventFile, origPath))
+                    {
+                        return;
+                    }
 
                     File.Delete(origPath);
                     File.Copy(tmpEventFile, origPath);
@@ -784,8 +802,10 @@ namespace KneeboardBuilder.Viewmodels
                 request.Method = "HEAD";
                 // Only 200 counts as present. Other statuses either fail the comparison or make
                 // GetResponse throw, and both cases return false.
-                var response = (HttpWebResponse)request.GetResponse();
-                return response.StatusCode == HttpStatusCode.OK;
+                using (var response = (HttpWebResponse)request.GetResponse())
+                {
+                    return response.StatusCode == HttpStatusCode.OK;
+                }
             }
             catch
             {
@@ -1052,6 +1072,10 @@ namespace KneeboardBuilder.Viewmodels
                         {
                             FileList.Add(_newFile);
                             ConvertCommand.RaiseCanExecuteChanged();
+                        }
+                        else
+                        {
+                            File.Delete(_newFile.TempPath);
                         }
                     }
                     else

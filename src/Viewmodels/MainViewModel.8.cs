@@ -198,7 +198,8 @@ namespace KneeboardBuilder.Viewmodels
                     // The body is taken from the backup, not the current file. Saving again
                     // therefore rebuilds from the untouched script instead of stacking
                     // declarations.
-                    UpdateTmpFileWithOldFile(tmpFile, backupFile);
+                    if (!UpdateTmpFileWithOldFile(tmpFile, backupFile))
+                        return;
                     File.Delete(currentFile);
                     File.Copy(tmpFile, currentFile);
                     DeleteTmpFile(tmpFile);
@@ -212,17 +213,17 @@ namespace KneeboardBuilder.Viewmodels
 
         /// <summary>
         /// Appends every line of the given script to the temp file, replacing the default viewport
-        /// assignment with the kneeboard variables. Errors are shown, not thrown.
+        /// assignment with the kneeboard variables. Errors are shown, not thrown, and give false.
         /// </summary>
-        private static void UpdateTmpFileWithOldFile(string tmpFile, string currentFile)
+        private static bool UpdateTmpFileWithOldFile(string tmpFile, string currentFile)
         {
             try
             {
-                StreamWriter tmp = File.AppendText(tmpFile);
+                using StreamWriter tmp = File.AppendText(tmpFile);
                 var line = 0;
                 string readLine;
                 string? lineToEdit;
-                StreamReader currentScript = new StreamReader(currentFile);
+                using StreamReader currentScript = new StreamReader(currentFile);
                 while ((readLine = currentScript.ReadLine()) != null)
                 {
                     // This match depends on the exact spacing, including two tabs and two spaces.
@@ -241,24 +242,26 @@ namespace KneeboardBuilder.Viewmodels
                 currentScript.Close();
                 tmp.Flush();
                 tmp.Close();
+                return true;
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                return false;
             }
         }
 
         #endregion
         
-        private static void UpdateTmpFileWithOldandNewObjects(string tmpFile, string currentFile)
+        private static bool UpdateTmpFileWithOldandNewObjects(string tmpFile, string currentFile)
         {
             try
             {
-                StreamWriter tmp = File.AppendText(tmpFile);
+                using StreamWriter tmp = File.AppendText(tmpFile);
                 var line = 0;
                 string readLine;
                 string[] newLines;
-                StreamReader currentScript = new StreamReader(currentFile);
+                using StreamReader currentScript = new StreamReader(currentFile);
                 while ((readLine = currentScript.ReadLine()) != null)
                 {
                     // Only a line equal to this text triggers the insert. It is rewritten once,
@@ -295,10 +298,12 @@ namespace KneeboardBuilder.Viewmodels
                 currentScript.Close();
                 tmp.Flush();
                 tmp.Close();
+                return true;
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                return false;
             }
         }
 
@@ -374,7 +379,8 @@ namespace KneeboardBuilder.Viewmodels
                     "local SELF_OBJECTS = MakeMaterial(\"Bazar/Textures/AvionicsCommon/kneeboard_indication.tga\",{selfR,selfG,selfB,selfA})",
                     ""};
                 UpdateTmpFileMultipleLines(tmpFile, newLines);
-                UpdateTmpFileWithOldObjectsFile(tmpFile, backupPath);
+                if (!UpdateTmpFileWithOldObjectsFile(tmpFile, backupPath))
+                    return;
                 File.Delete(origPath);
                 File.Copy(tmpFile, origPath);
                 DeleteTmpFile(tmpFile);
@@ -409,7 +415,8 @@ namespace KneeboardBuilder.Viewmodels
                     "local LINE_COLOR = MakeMaterial(nil,{lineR,lineG,lineB,lineA})",
                     ""};
                 UpdateTmpFileMultipleLines(tmpFile, newLines);
-                UpdateTmpFileWithOldOverlayFile(tmpFile, backupPath);;
+                if (!UpdateTmpFileWithOldOverlayFile(tmpFile, backupPath))
+                    return;
                 File.Delete(origPath);
                 File.Copy(tmpFile, origPath);
                 DeleteTmpFile(tmpFile);
@@ -505,7 +512,7 @@ namespace KneeboardBuilder.Viewmodels
         {
             try
             {
-                StreamWriter tmp = File.AppendText(tmpFile);
+                using StreamWriter tmp = File.AppendText(tmpFile);
                 foreach (var newLine in newLines)
                 {
                     tmp.WriteLine(newLine);
@@ -563,8 +570,8 @@ namespace KneeboardBuilder.Viewmodels
             var tempPath = CreateTmpFile();
             try
             {
-                StreamWriter tmp = File.AppendText(tempPath);
-                StreamReader currentScript = new StreamReader(destinationfile);
+                using StreamWriter tmp = File.AppendText(tempPath);
+                using StreamReader currentScript = new StreamReader(destinationfile);
                 while ((readLine = currentScript.ReadLine()) != null)
                 {
                     if (readLine == line_to_edit)
