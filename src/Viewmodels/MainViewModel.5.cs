@@ -73,7 +73,7 @@ namespace KneeboardBuilder.Viewmodels
                 }
                 string mig21ovMask;
                 BaseViewModel.PathDict.TryGetValue("mig-21bisoverlaymask", out mig21ovMask);
-                if (aircraftName.ToLower() == "mig-21bis" && File.Exists(mig21ovMask))
+                if (aircraftName == "MiG-21bis" && File.Exists(mig21ovMask))
                 {
                     File.Copy(mig21ovMask, Path.Combine(configPath.FullName, "custom_overlay_mask.lua"), true);
                 }
