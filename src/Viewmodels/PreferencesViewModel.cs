@@ -27,7 +27,7 @@ namespace KneeboardBuilder.Viewmodels
         private bool _userMods;
 
         /// <summary>
-        /// The editions SetPaths knows (MainViewModel.2.cs).
+        /// The editions SetPaths knows (MainViewModel.AircraftData.cs).
         /// </summary>
         public List<string> DCSversions { get; } = new List<string>
         {

@@ -7,7 +7,7 @@ namespace KneeboardBuilder.Tests
 {
     public class SecurityTests
     {
-        // the key values the program passes (MainViewModel.8.cs); the IV text is 18 characters
+        // the key values the program passes (MainViewModel.GroupAndProfileEdits.cs); the IV text is 18 characters
         private const string PasswordHash = "PASSWORD_HASH_PLACEHOLDER";
         private const string SaltKey = "SALT_KEY_PLACEHOLDER";
         private const string VIKey = "IV_KEY_PLACEHOLDER";
