@@ -198,14 +198,14 @@ namespace KneeboardBuilder.Viewmodels
                                     {
                                         // Searches under the aircraft's own folder, so the
                                         // PriorVersion mods folder is followed.
-                                        string var = GetDefaultAircraftKneeboardPath(Path.Combine(_aircraftModel.AircraftPath, "Cockpit"), f);
-                                        if (var != null)
+                                        string variantPath = GetDefaultAircraftKneeboardPath(Path.Combine(_aircraftModel.AircraftPath, "Cockpit"), f);
+                                        if (variantPath != null)
                                         {
                                             // Per-variant layout: a KNEEBOARD folder named after
                                             // the variant, then a pages folder below it. If the
                                             // variant has no such folder, the aircraft-wide pages
                                             // folder is backed up instead.
-                                            var _pagesVarPath = GetDefaultAircraftKneeboardPath(var, "pages");
+                                            var _pagesVarPath = GetDefaultAircraftKneeboardPath(variantPath, "pages");
                                             BackupAircraftDefaultGroups(_pagesVarPath);
  
                                         }
@@ -236,7 +236,6 @@ namespace KneeboardBuilder.Viewmodels
                 {
                     foreach (var ud in userDir.EnumerateDirectories())
                     {
-                        var name = ud.Name;
                         AircraftModel _userAircraft = new AircraftModel
                         {
  
@@ -262,8 +261,8 @@ namespace KneeboardBuilder.Viewmodels
                 // After the sort the two fixed entries are lifted to the top in two moves.
                 // Example: [A-10C, Default, F-16, General DCS World] becomes [Default, A-10C,
                 // F-16, General DCS World] here, then [General DCS World, Default, A-10C, F-16].
-                int oldGenIndex = AvailableAircraft.IndexOf(defaultModel);
-                AvailableAircraft.Move(oldGenIndex, 0);
+                int oldDefaultIndex = AvailableAircraft.IndexOf(defaultModel);
+                AvailableAircraft.Move(oldDefaultIndex, 0);
  
                 int oldWorldIndex = AvailableAircraft.IndexOf(worldModel);
                 AvailableAircraft.Move(oldWorldIndex, 0);
@@ -291,13 +290,12 @@ namespace KneeboardBuilder.Viewmodels
                     // name is kept when no line qualifies or entry.lua is missing.
                     if (l.Contains("type") && !l.Contains("type(v)"))
                     {
-                        // Both separators are the same quote character, so index 1 is the text
-                        // inside the first pair of quotes. Example: type = "A-10C", splits to
-                        // ["type = ", "A-10C", ","] and gives A-10C. A line with a single quote
-                        // gives the rest of the line after it.
-                        if (l.Split('"', '"').Length > 1)
+                        // Index 1 is the text inside the first pair of quotes. Example:
+                        // type = "A-10C", splits to ["type = ", "A-10C", ","] and gives A-10C. A
+                        // line with a single quote gives the rest of the line after it.
+                        if (l.Split('"').Length > 1)
                         {
-                            name = l.Split('"', '"')[1];
+                            name = l.Split('"')[1];
                             return name;
                         }
                     }
@@ -321,9 +319,9 @@ namespace KneeboardBuilder.Viewmodels
                 {
                     // Each qualifying line adds one entry, so duplicates are kept in file order.
                     // Lines holding "info" are skipped here but not in GetKneeboardName.
-                    if (l.Contains("type") && !l.Contains("info") && !l.Contains("type(v)") && l.Split('"', '"').Length>1 && l.Split('"','"')[1] !=null)
+                    if (l.Contains("type") && !l.Contains("info") && !l.Contains("type(v)") && l.Split('"').Length>1 && l.Split('"')[1] !=null)
                     {
-                        variants.Add(l.Split('"', '"')[1]);
+                        variants.Add(l.Split('"')[1]);
                     }
                 }
             }
@@ -343,12 +341,12 @@ namespace KneeboardBuilder.Viewmodels
             {
                 // Recursive search for folders named exactly _searchString; an inaccessible
                 // subfolder makes GetDirectories throw.
-                string[] files = Directory.GetDirectories(Path.Combine(dir), _searchString, SearchOption.AllDirectories);
-                if (files.Length > 0)
+                string[] folders = Directory.GetDirectories(dir, _searchString, SearchOption.AllDirectories);
+                if (folders.Length > 0)
                 {
                     if (_isKneeboard)
                     {
-                        foreach (var f in files)
+                        foreach (var f in folders)
                         {
                             // Contains is case-sensitive, so only paths spelled with upper-case
                             // KNEEBOARD count. Returns null if none does.
@@ -360,7 +358,7 @@ namespace KneeboardBuilder.Viewmodels
                     }
                     else
                     {
-                        return files[0].ToString();
+                        return folders[0];
                     }
                 }
             }
@@ -446,7 +444,6 @@ namespace KneeboardBuilder.Viewmodels
  
                 if (dir.Exists)
                 {
-                    int index = 0;
                     foreach (var di in dir.EnumerateDirectories())
                     {
                         GroupModel groupModel = new GroupModel()
@@ -455,7 +452,6 @@ namespace KneeboardBuilder.Viewmodels
                             GroupPath = di.FullName,
                         };
                         AvailableGroups.Add(groupModel);
-                        index++;
                     }
                 }
  
@@ -555,45 +551,45 @@ namespace KneeboardBuilder.Viewmodels
  
             foreach (var fi in _kneeboardDir.EnumerateFiles())
             {
-                var fits = fi.Name;
+                var groupName = fi.Name;
                 // The name part after the first '-' is matched, or the whole name if there is
                 // none. Example: "2-nevada-03.png" gives "nevada", which maps to "dynamic nevada
                 // beacons".
-                var names = fits.Split('-');
+                var names = groupName.Split('-');
                 if (names.Length > 1)
                 {
-                    fits = names[1];
+                    groupName = names[1];
                 }
                 else
                 {
-                    fits = names[0];
+                    groupName = names[0];
                 }
-                switch (fits)
+                switch (groupName)
                 {
  
                     case "missionbriefing":
-                        fits = "dynamic mission briefing";
+                        groupName = "dynamic mission briefing";
                         break;
                     case "caucasus":
-                        fits = "dynamic caucasus beacons";
+                        groupName = "dynamic caucasus beacons";
                         break;
                     case "nevada":
-                        fits = "dynamic nevada beacons";
+                        groupName = "dynamic nevada beacons";
                         break;
                     case "persian":
-                        fits = "dynamic persian gulf beacons";
+                        groupName = "dynamic persian gulf beacons";
                         break;
                     // Whole file names can only match here when they contain no '-'.
                     case "00_07_General_Map.png":
-                        fits = "default";
+                        groupName = "default";
                         break;
                     case "1_Radio_template.jpg":
-                        fits = "default";
+                        groupName = "default";
                         break;
                 }
                 // Case-insensitive match against the loaded groups. Each group is added once, and
                 // files with no matching group are ignored.
-                GroupModel gmodel = AvailableGroups.FirstOrDefault(i => i.GroupName.ToLower() == fits.ToString().ToLower());
+                GroupModel gmodel = AvailableGroups.FirstOrDefault(i => i.GroupName.ToLower() == groupName.ToLower());
                 if (gmodel != null)
                 {
                     if (!GroupstoAdd.Contains(gmodel))
@@ -814,7 +810,7 @@ namespace KneeboardBuilder.Viewmodels
                 {
                     if (File.Exists(Path.Combine(folderpath, "images.zip")))
                     {
-                        var result1 = compression.ImprovedExtractToDirectory(Path.Combine(folderpath, "images.zip"), Path.Combine(folderpath, "images"), global::Helpers.Compression.Overwrite.IfNewer);
+                        compression.ImprovedExtractToDirectory(Path.Combine(folderpath, "images.zip"), Path.Combine(folderpath, "images"), global::Helpers.Compression.Overwrite.IfNewer);
                         // The nested archive is removed after extraction, so every run unpacks it
                         // again from the base archive, whatever the IfNewer result of the outer
                         // extract.
@@ -988,10 +984,10 @@ namespace KneeboardBuilder.Viewmodels
  
             }
             ///Add MiG-21 Overlay Page to Pathdictionary
-            string certainOverlay = FindLuaFile(Path.Combine(DCSpath, "Mods"), "custom_overlays.lua", _aircraftName, "indicator");
-            PathDict.Add(_aircraftName.ToLower() + "overlay", certainOverlay);
-            string certainOverlayMask = FindLuaFile(Path.Combine(DCSpath, "Mods"), "custom_overlay_mask.lua", _aircraftName, "indicator");
-            PathDict.Add(_aircraftName.ToLower() + "overlaymask", certainOverlayMask);
+            string overlayPath = FindLuaFile(Path.Combine(DCSpath, "Mods"), "custom_overlays.lua", _aircraftName, "indicator");
+            PathDict.Add(_aircraftName.ToLower() + "overlay", overlayPath);
+            string overlayMaskPath = FindLuaFile(Path.Combine(DCSpath, "Mods"), "custom_overlay_mask.lua", _aircraftName, "indicator");
+            PathDict.Add(_aircraftName.ToLower() + "overlaymask", overlayMaskPath);
  
         }
     }

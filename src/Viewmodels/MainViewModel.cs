@@ -1314,9 +1314,9 @@ namespace KneeboardBuilder.Viewmodels
                                 // next page is tried.
                                 kneeboardImageOrig.CopyTo(Path.Combine(kneeboardLocation.FullName, kneeboardImageOrig.Name), true);
                             }
-                            catch (Exception ave) when (ave is IOException || ave is UnauthorizedAccessException)
+                            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
                             {
-                                System.Windows.MessageBox.Show(ave.Message, "Could not restore default kneeboards");
+                                System.Windows.MessageBox.Show(ex.Message, "Could not restore default kneeboards");
                             }
                         }
                     }
