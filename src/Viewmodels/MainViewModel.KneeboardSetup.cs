@@ -68,7 +68,7 @@ namespace KneeboardBuilder.Viewmodels
 
                     if (File.Exists(Path.Combine(tempPath, "missionbriefings.zip")))
                     {
-                        compression.ImprovedExtractToDirectory(Path.Combine(tempPath, "missionbriefings.zip"), Path.Combine(missionKneeboard), Compression.Overwrite.Always);
+                        compression.ImprovedExtractToDirectory(Path.Combine(tempPath, "missionbriefings.zip"), missionKneeboard, Compression.Overwrite.Always);
 
                         if (File.Exists(Path.Combine(missionKneeboard, "missionbriefing images.zip")))
                         {
@@ -86,7 +86,7 @@ namespace KneeboardBuilder.Viewmodels
 
                     if (File.Exists(Path.Combine(tempPath, "caucasus navbeacons.zip")))
                     {
-                        compression.ImprovedExtractToDirectory(Path.Combine(tempPath, "caucasus navbeacons.zip"), Path.Combine(caucKneeboard), Compression.Overwrite.Always);
+                        compression.ImprovedExtractToDirectory(Path.Combine(tempPath, "caucasus navbeacons.zip"), caucKneeboard, Compression.Overwrite.Always);
 
                         if (File.Exists(Path.Combine(caucKneeboard, "caucasus images.zip")))
                         {
@@ -97,7 +97,7 @@ namespace KneeboardBuilder.Viewmodels
 
                     if (File.Exists(Path.Combine(tempPath, "nevada navbeacons.zip")))
                     {
-                        compression.ImprovedExtractToDirectory(Path.Combine(tempPath, "nevada navbeacons.zip"), Path.Combine(nevKneeboard), Compression.Overwrite.Always);
+                        compression.ImprovedExtractToDirectory(Path.Combine(tempPath, "nevada navbeacons.zip"), nevKneeboard, Compression.Overwrite.Always);
 
                         if (File.Exists(Path.Combine(nevKneeboard, "nevada images.zip")))
                         {
@@ -108,7 +108,7 @@ namespace KneeboardBuilder.Viewmodels
 
                     if (File.Exists(Path.Combine(tempPath, "persian gulf navbeacons.zip")))
                     {
-                        compression.ImprovedExtractToDirectory(Path.Combine(tempPath, "persian gulf navbeacons.zip"), Path.Combine(pgKneeboard), Compression.Overwrite.Always);
+                        compression.ImprovedExtractToDirectory(Path.Combine(tempPath, "persian gulf navbeacons.zip"), pgKneeboard, Compression.Overwrite.Always);
 
                         if (File.Exists(Path.Combine(pgKneeboard, "persian gulf images.zip")))
                         {
@@ -471,20 +471,20 @@ namespace KneeboardBuilder.Viewmodels
                         File.Copy(path, backuppath, true);
                     }
 
-                    string[] mig21replacement = new string[] { };
+                    string[] replacementLines = new string[] { };
 
                     if (_aircraftname.ToLower() == "mig-21bis")
                     {
-                        mig21replacement = new string[] { "dofile(lfs.writedir()..\"Data/Kneeboard Builder Config/Custom Kneeboard Settings/" + _aircraftname + "/declare_kneeboard_device.lua\")" };
+                        replacementLines = new string[] { "dofile(lfs.writedir()..\"Data/Kneeboard Builder Config/Custom Kneeboard Settings/" + _aircraftname + "/declare_kneeboard_device.lua\")" };
                         // Both the start marker and the "}" end marker must match whole lines
                         // exactly. The block between them is replaced by one dofile line that
                         // loads the custom device declaration.
-                        ReplaceSpecialAircraftKneeboardFiles(path, "--/N/ feb 2014", "}", mig21replacement);
+                        ReplaceSpecialAircraftKneeboardFiles(path, "--/N/ feb 2014", "}", replacementLines);
                     }
                     else if (_aircraftname.ToLower() == "ajs37")
                     {
-                        mig21replacement = new string[] { "dofile(lfs.writedir()..\"Data/Kneeboard Builder Config/Custom Kneeboard Settings/" + _aircraftname + "/declare_kneeboard_device.lua\")" };
-                        ReplaceSpecialAircraftKneeboardFiles(path, "indicators [#indicators + 1] =", "}", mig21replacement);
+                        replacementLines = new string[] { "dofile(lfs.writedir()..\"Data/Kneeboard Builder Config/Custom Kneeboard Settings/" + _aircraftname + "/declare_kneeboard_device.lua\")" };
+                        ReplaceSpecialAircraftKneeboardFiles(path, "indicators [#indicators + 1] =", "}", replacementLines);
                     }
                 }
                 else
@@ -499,7 +499,7 @@ namespace KneeboardBuilder.Viewmodels
                             File.SetAttributes(path, FileAttributes.Normal);
                         }
 
-                        File.Copy(Path.Combine(backuppath), path, true);
+                        File.Copy(backuppath, path, true);
                     }
                 }
             }
@@ -580,7 +580,6 @@ namespace KneeboardBuilder.Viewmodels
                         "\tLockOn_Options.script_path..\"KNEEBOARD/indicator/init.lua\"," // don't delete space at the beginning - controlls space
                     };
 
-                    int count = 0;
                     string s;
                     bool goAhead = true;
 
@@ -595,7 +594,6 @@ namespace KneeboardBuilder.Viewmodels
                             break;
                         }
 
-                        count++;
                     }
                     sr.Close();
 
@@ -975,13 +973,13 @@ namespace KneeboardBuilder.Viewmodels
             // get these files.
             CreateDirectory(_configPath);
 
-            string[] init_kneeboard_mig21 =
+            string[] initScriptLines =
             {
                     "local \t\t\tinit_script = LockOn_Options.script_path..\"KNEEBOARD/indicator/init.lua\"",
                 "if is_left then init_script = LockOn_Options.script_path..\"KNEEBOARD/indicator/init.lua\" end"
             };
 
-            AddDeviceInit(_dcsPath, _configPath, aircraftname, init_kneeboard_mig21);
+            AddDeviceInit(_dcsPath, _configPath, aircraftname, initScriptLines);
             AddInit(_dcsPath, _configPath, aircraftname);
             UpdateKneeboardPosition(_dcsPath, _selectedProfile, _configPath, true);
             UpdateObjectPage(_dcsPath, _selectedProfile, _configPath);

@@ -32,10 +32,10 @@ namespace KneeboardBuilder.Viewmodels
                 // The FC3 aircraft all share the Flaming Cliffs KneeboardLeft and KneeboardRight
                 // files, so each FC3 case restores both. With several FC3 aircraft in the list,
                 // the same pair is restored once per aircraft.
-                var configPathFCLeft = Path.Combine(_dcsPath, "Mods", "aircraft", "Flaming Cliffs", "Cockpit", "KneeboardLeft", "device_init.lua");
-                var deviceInitPath1FCLeft = Path.Combine(_dcsPath, "Mods", "aircraft", "Flaming Cliffs", "Cockpit", "KneeboardLeft", "device_init_original.lua");
-                var configPathFCRight = Path.Combine(_dcsPath, "Mods", "aircraft", "Flaming Cliffs", "Cockpit", "KneeboardRight", "device_init.lua");
-                var deviceInitPath1FCRight = Path.Combine(_dcsPath, "Mods", "aircraft", "Flaming Cliffs", "Cockpit", "KneeboardRight", "device_init_original.lua");
+                var deviceInitPathFCLeft = Path.Combine(_dcsPath, "Mods", "aircraft", "Flaming Cliffs", "Cockpit", "KneeboardLeft", "device_init.lua");
+                var deviceInitBackupFCLeft = Path.Combine(_dcsPath, "Mods", "aircraft", "Flaming Cliffs", "Cockpit", "KneeboardLeft", "device_init_original.lua");
+                var deviceInitPathFCRight = Path.Combine(_dcsPath, "Mods", "aircraft", "Flaming Cliffs", "Cockpit", "KneeboardRight", "device_init.lua");
+                var deviceInitBackupFCRight = Path.Combine(_dcsPath, "Mods", "aircraft", "Flaming Cliffs", "Cockpit", "KneeboardRight", "device_init_original.lua");
 
                 // Cases match the full display name exactly, including the " (FC3)" suffix, so a
                 // name spelled differently falls through to default.
@@ -110,50 +110,50 @@ namespace KneeboardBuilder.Viewmodels
                         }
                     case "F-15C (FC3)":
                         {
-                            RestoreDefaultFile(configPathFCLeft, deviceInitPath1FCLeft);
-                            RestoreDefaultFile(configPathFCRight, deviceInitPath1FCRight);
+                            RestoreDefaultFile(deviceInitPathFCLeft, deviceInitBackupFCLeft);
+                            RestoreDefaultFile(deviceInitPathFCRight, deviceInitBackupFCRight);
                             break;
                         }
                     case "MiG-29A (FC3)":
                         {
-                            RestoreDefaultFile(configPathFCLeft, deviceInitPath1FCLeft);
-                            RestoreDefaultFile(configPathFCRight, deviceInitPath1FCRight);
+                            RestoreDefaultFile(deviceInitPathFCLeft, deviceInitBackupFCLeft);
+                            RestoreDefaultFile(deviceInitPathFCRight, deviceInitBackupFCRight);
                             break;
                         }
                     case "MiG-29G (FC3)":
                         {
-                            RestoreDefaultFile(configPathFCLeft, deviceInitPath1FCLeft);
-                            RestoreDefaultFile(configPathFCRight, deviceInitPath1FCRight);
+                            RestoreDefaultFile(deviceInitPathFCLeft, deviceInitBackupFCLeft);
+                            RestoreDefaultFile(deviceInitPathFCRight, deviceInitBackupFCRight);
                             break;
                         }
                     case "MiG-29S (FC3)":
                         {
-                            RestoreDefaultFile(configPathFCLeft, deviceInitPath1FCLeft);
-                            RestoreDefaultFile(configPathFCRight, deviceInitPath1FCRight);
+                            RestoreDefaultFile(deviceInitPathFCLeft, deviceInitBackupFCLeft);
+                            RestoreDefaultFile(deviceInitPathFCRight, deviceInitBackupFCRight);
                             break;
                         }
                     case "Su-27 (FC3)":
                         {
-                            RestoreDefaultFile(configPathFCLeft, deviceInitPath1FCLeft);
-                            RestoreDefaultFile(configPathFCRight, deviceInitPath1FCRight);
+                            RestoreDefaultFile(deviceInitPathFCLeft, deviceInitBackupFCLeft);
+                            RestoreDefaultFile(deviceInitPathFCRight, deviceInitBackupFCRight);
                             break;
                         }
                     case "Su-25 (FC3)":
                         {
-                            RestoreDefaultFile(configPathFCLeft, deviceInitPath1FCLeft);
-                            RestoreDefaultFile(configPathFCRight, deviceInitPath1FCRight);
+                            RestoreDefaultFile(deviceInitPathFCLeft, deviceInitBackupFCLeft);
+                            RestoreDefaultFile(deviceInitPathFCRight, deviceInitBackupFCRight);
                             break;
                         }
                     case "Su-33 (FC3)":
                         {
-                            RestoreDefaultFile(configPathFCLeft, deviceInitPath1FCLeft);
-                            RestoreDefaultFile(configPathFCRight, deviceInitPath1FCRight);
+                            RestoreDefaultFile(deviceInitPathFCLeft, deviceInitBackupFCLeft);
+                            RestoreDefaultFile(deviceInitPathFCRight, deviceInitBackupFCRight);
                             break;
                         }
                     case "J-11A (FC3)":
                         {
-                            RestoreDefaultFile(configPathFCLeft, deviceInitPath1FCLeft);
-                            RestoreDefaultFile(configPathFCRight, deviceInitPath1FCRight);
+                            RestoreDefaultFile(deviceInitPathFCLeft, deviceInitBackupFCLeft);
+                            RestoreDefaultFile(deviceInitPathFCRight, deviceInitBackupFCRight);
                             break;
                         }
                     default:
@@ -312,7 +312,6 @@ namespace KneeboardBuilder.Viewmodels
                 try
                 {
                     using var deviceInitStreamWriter = File.AppendText(deviceInitTmpPath);
-                    var iCounter = 0;
                     string line;
                     using var deviceInitStreamReader = new StreamReader(deviceInitBackupPath);
                     while ((line = deviceInitStreamReader.ReadLine()) != null)
@@ -347,7 +346,6 @@ namespace KneeboardBuilder.Viewmodels
                                 break;
                         }
 
-                        iCounter++;
                     }
                     deviceInitStreamReader.Close();
                     deviceInitStreamWriter.Flush();
@@ -394,7 +392,6 @@ namespace KneeboardBuilder.Viewmodels
             try
             {
                 using var deviceInitStreamWriter = File.AppendText(deviceInitTmpPath);
-                var iCounter = 0;
                 string line;
                 using var deviceInitStreamReader = new StreamReader(_backupPath);
                 while ((line = deviceInitStreamReader.ReadLine()) != null)
@@ -459,7 +456,6 @@ namespace KneeboardBuilder.Viewmodels
                             break;
                     }
 
-                    iCounter++;
                 }
                 deviceInitStreamReader.Close();
                 deviceInitStreamWriter.Flush();
@@ -510,7 +506,6 @@ namespace KneeboardBuilder.Viewmodels
             try
             {
                 using var entryInitStreamWriter = File.AppendText(entryInitTmpPath);
-                var iCounter = 0;
                 string line;
                 // Reads entry_original.lua, so repeated runs rewrite from the first saved copy.
                 using var entryStreamReader = new StreamReader(entryPathBackup);
@@ -566,7 +561,6 @@ namespace KneeboardBuilder.Viewmodels
                             break;
                     }
 
-                    iCounter++;
                 }
                 entryStreamReader.Close();
                 entryInitStreamWriter.Flush();
@@ -621,7 +615,6 @@ namespace KneeboardBuilder.Viewmodels
                 try
                 {
                     using var deviceInitStreamWriter = File.AppendText(deviceInitTmpPath);
-                    var iCounter = 0;
                     string line;
                     // Reads the stock common script directly. None of the methods here write to
                     // it, so each run starts from the stock text.
@@ -645,7 +638,6 @@ namespace KneeboardBuilder.Viewmodels
                                 deviceInitStreamWriter.WriteLine(line);
                                 break;
                         }
-                        iCounter++;
                     }
                     deviceInitStreamReader.Close();
                     deviceInitStreamWriter.Flush();
@@ -688,7 +680,6 @@ namespace KneeboardBuilder.Viewmodels
                 try
                 {
                     using var customInitStreamWriter = File.AppendText(customInitTmpPath);
-                    var iCounter = 0;
                     string line;
                     using var customInitStreamReader = new StreamReader(initPathDcs);
                     while ((line = customInitStreamReader.ReadLine()) != null)
@@ -758,7 +749,6 @@ namespace KneeboardBuilder.Viewmodels
                                 customInitStreamWriter.WriteLine(line);
                                 break;
                         }
-                        iCounter++;
                     }
                     customInitStreamReader.Close();
                     customInitStreamWriter.Flush();
@@ -790,13 +780,13 @@ namespace KneeboardBuilder.Viewmodels
         /// </summary>
         public static void UpdateKneeboardPosition(string _dcsPath, ProfileModel _selectedProfile, DirectoryInfo configPath, bool _extraLines)
         {
-            var customViewportHandlingDcsPath = Path.Combine(_dcsPath, "Scripts", "Aircrafts", "_Common", "Cockpit", "ViewportHandling.lua");
+            var viewportHandlingDcsPath = Path.Combine(_dcsPath, "Scripts", "Aircrafts", "_Common", "Cockpit", "ViewportHandling.lua");
             var viewportHandlingPath = Path.Combine(configPath.FullName, "ViewportHandling.lua");
 
             // With no profile selected, nothing is written and no message is shown.
             if (_selectedProfile != null)
             {
-                if (File.Exists(customViewportHandlingDcsPath))
+                if (File.Exists(viewportHandlingDcsPath))
                 {
                     var viewportHandlingFileTempPath = CreateTmpFile();
                     string[] initText = null;
@@ -832,7 +822,7 @@ namespace KneeboardBuilder.Viewmodels
                     // The profile lines go first and the stock script is appended after them, so
                     // the locals are declared before the copied code runs.
                     UpdateTmpFileMultipleLines(viewportHandlingFileTempPath, initText);
-                    if (!UpdateTmpFileWithOldFile(viewportHandlingFileTempPath, customViewportHandlingDcsPath))
+                    if (!UpdateTmpFileWithOldFile(viewportHandlingFileTempPath, viewportHandlingDcsPath))
                     {
                         return;
                     }
@@ -844,7 +834,7 @@ namespace KneeboardBuilder.Viewmodels
                 }
                 else
                 {
-                    Xceed.Wpf.Toolkit.MessageBox.Show("Could not find the file in the DCS World Directory at: " + customViewportHandlingDcsPath,
+                    Xceed.Wpf.Toolkit.MessageBox.Show("Could not find the file in the DCS World Directory at: " + viewportHandlingDcsPath,
                         "ViewportHandling.lua Not Found", MessageBoxButton.OK,
                         MessageBoxImage.Hand);
                 }
