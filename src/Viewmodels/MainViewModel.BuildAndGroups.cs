@@ -635,7 +635,6 @@ namespace KneeboardBuilder.Viewmodels
 
                         DirectoryInfo dataToAdd = new DirectoryInfo(groupModel.GroupPath);
                         int fileCount = dataToAdd.GetFiles().Length;
-                        int fileCurrent = 1;
                         
                         foreach (FileInfo file in dataToAdd.GetFiles())
                         {
@@ -647,7 +646,6 @@ namespace KneeboardBuilder.Viewmodels
 
                             missionZip.AddFile(copyPath, kneeboardPath);
                             
-                            fileCurrent++;
                         }
                         currentGroup++;
                     }

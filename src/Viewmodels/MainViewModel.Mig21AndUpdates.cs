@@ -90,7 +90,6 @@ namespace KneeboardBuilder.Viewmodels
             {
                 using StreamWriter sw = File.AppendText(tmpFile);
 
-                int lineNumber = 0;
                 string line;
                 using StreamReader sr = new StreamReader(currentFile);
                 while ((line = sr.ReadLine()) != null)
@@ -109,8 +108,8 @@ namespace KneeboardBuilder.Viewmodels
                                 break;
                             case "el_self_mark_point \t\t\t\t\t = element_40x40(\"el_self_mark_point\",204,4)":
                                 // The matched line gains a fourth argument, SELF_OBJECTS.
-                                string mark_point_old = "el_self_mark_point \t\t\t\t\t = element_40x40(\"el_self_mark_point\",204,4,SELF_OBJECTS)";
-                                sw.WriteLine(mark_point_old);
+                                string newMarkPointLine = "el_self_mark_point \t\t\t\t\t = element_40x40(\"el_self_mark_point\",204,4,SELF_OBJECTS)";
+                                sw.WriteLine(newMarkPointLine);
                                 break;
                             default:
                                 sw.WriteLine(line);
@@ -118,7 +117,6 @@ namespace KneeboardBuilder.Viewmodels
                         }
                     }
 
-                    lineNumber++;
 
                 }
                 sr.Close();
@@ -146,7 +144,6 @@ namespace KneeboardBuilder.Viewmodels
             {
                 using StreamWriter sw = File.AppendText(tmpFile);
 
-                int lineNumber = 0;
                 string line;
                 using StreamReader sr = new StreamReader(currentFile);
                 while ((line = sr.ReadLine()) != null)
@@ -160,7 +157,6 @@ namespace KneeboardBuilder.Viewmodels
                     {
                         sw.WriteLine(line);
                     }
-                    lineNumber++;
                 }
                 sr.Close();
 
@@ -334,8 +330,7 @@ namespace KneeboardBuilder.Viewmodels
                             // attributes are cleared before the backup is restored.
                             File.SetAttributes(origPath, FileAttributes.Normal);
                         }
-                        // Path.Combine with a single element returns that element unchanged.
-                        File.Copy(Path.Combine(new[] { backupPath }), origPath, true);
+                        File.Copy(backupPath, origPath, true);
                     }
                 }
             }
@@ -343,13 +338,13 @@ namespace KneeboardBuilder.Viewmodels
 
         private void ModifyMig21KneeboardInit()
         {
-            string newObjectsFileLocation = Path.Combine(DCSpath, "Mods\\aircraft\\MIG-21bis\\Cockpit\\KNEEBOARD\\device\\init.lua");
-            string origObjectsFileLocation = Path.Combine(DCSpath, "Scripts\\Aircrafts\\_Common\\Cockpit\\KNEEBOARD\\device\\init.lua");
+            string mig21InitPath = Path.Combine(DCSpath, "Mods\\aircraft\\MIG-21bis\\Cockpit\\KNEEBOARD\\device\\init.lua");
+            string commonInitPath = Path.Combine(DCSpath, "Scripts\\Aircrafts\\_Common\\Cockpit\\KNEEBOARD\\device\\init.lua");
 
-            if (File.Exists(newObjectsFileLocation) && File.Exists(origObjectsFileLocation))
+            if (File.Exists(mig21InitPath) && File.Exists(commonInitPath))
             {
                 bool needsToCopy = false;
-                using (StreamReader sr = new StreamReader(newObjectsFileLocation))
+                using (StreamReader sr = new StreamReader(mig21InitPath))
                 {
                     // The copy happens only while the aircraft's file still starts with this exact
                     // line. The init-original.lua backup is replaced each time it does.
@@ -361,17 +356,17 @@ namespace KneeboardBuilder.Viewmodels
 
                 if (needsToCopy)
                 {
-                    string newOrigObjectsPath = Path.Combine(DCSpath, "Mods\\aircraft\\MIG-21bis\\Cockpit\\KNEEBOARD\\device\\init-original.lua");
-                    if (File.Exists(newOrigObjectsPath))
+                    string mig21InitBackupPath = Path.Combine(DCSpath, "Mods\\aircraft\\MIG-21bis\\Cockpit\\KNEEBOARD\\device\\init-original.lua");
+                    if (File.Exists(mig21InitBackupPath))
                     {
-                        File.Delete(newOrigObjectsPath);
+                        File.Delete(mig21InitBackupPath);
                     }
                     // The current aircraft file is saved before it is deleted. The common init.lua
                     // is then copied over it.
-                    File.Copy(newObjectsFileLocation, newOrigObjectsPath);
+                    File.Copy(mig21InitPath, mig21InitBackupPath);
 
-                    File.Delete(newObjectsFileLocation);
-                    File.Copy(origObjectsFileLocation, newObjectsFileLocation);
+                    File.Delete(mig21InitPath);
+                    File.Copy(commonInitPath, mig21InitPath);
                 }
             }
         }
@@ -440,7 +435,6 @@ namespace KneeboardBuilder.Viewmodels
                 {
                     using StreamWriter sw = File.AppendText(tmpKneeboardFile);
 
-                    int lineNumber = 0;
                     string line;
                     using StreamReader sr = new StreamReader(origPath);
                     while ((line = sr.ReadLine()) != null)
@@ -467,7 +461,6 @@ namespace KneeboardBuilder.Viewmodels
                             }
                         }
 
-                        lineNumber++;
 
 
                     }
@@ -515,7 +508,6 @@ namespace KneeboardBuilder.Viewmodels
                 {
                     using StreamWriter sw = File.AppendText(tmpKneeboardFile);
 
-                    int lineNumber = 0;
                     string line;
                     using StreamReader sr = new StreamReader(origPath);
                     while ((line = sr.ReadLine()) != null)
@@ -540,7 +532,6 @@ namespace KneeboardBuilder.Viewmodels
                             }
                         }
 
-                        lineNumber++;
 
 
                     }
@@ -598,7 +589,6 @@ namespace KneeboardBuilder.Viewmodels
                     {
                         using StreamWriter sw = File.AppendText(tmpKneeboardFile);
 
-                        int lineNumber = 0;
                         string line;
                         using StreamReader sr = new StreamReader(origPath);
                         while ((line = sr.ReadLine()) != null)
@@ -618,7 +608,6 @@ namespace KneeboardBuilder.Viewmodels
                             {
                                 sw.WriteLine(line);
                             }
-                            lineNumber++;
                         }
                         sr.Close();
 
@@ -693,7 +682,6 @@ namespace KneeboardBuilder.Viewmodels
             {
                 using StreamWriter sw = File.AppendText(tmpFile);
 
-                int lineNumber = 0;
                 string line;
                 using StreamReader sr = new StreamReader(currentFile);
                 while ((line = sr.ReadLine()) != null)
@@ -703,12 +691,12 @@ namespace KneeboardBuilder.Viewmodels
                         switch (line)
                         {
                             case "el_waypoint_name.stringdefs\t\t\t\t= {0.008,0.3 * 0.008,0,0}":
-                                string newObjectsMaterial = "el_waypoint_name.stringdefs\t\t\t\t= {0.008 * scale,0.3 * 0.008 * scale,0,0}";
-                                sw.WriteLine(newObjectsMaterial);
+                                string newWaypointNameDefs = "el_waypoint_name.stringdefs\t\t\t\t= {0.008 * scale,0.3 * 0.008 * scale,0,0}";
+                                sw.WriteLine(newWaypointNameDefs);
                                 break;
                             case "el_waypoint_name2.stringdefs\t\t\t= {0.008,0.3 * 0.008,0,0}":
-                                string newFontMaterial = "el_waypoint_name2.stringdefs\t\t\t= {0.008 * scale,0.3 * 0.008 * scale,0,0}";
-                                sw.WriteLine(newFontMaterial);
+                                string newWaypointName2Defs = "el_waypoint_name2.stringdefs\t\t\t= {0.008 * scale,0.3 * 0.008 * scale,0,0}";
+                                sw.WriteLine(newWaypointName2Defs);
                                 break;
                             default:
                                 sw.WriteLine(line);
@@ -716,7 +704,6 @@ namespace KneeboardBuilder.Viewmodels
                         }
                     }
 
-                    lineNumber++;
 
                 }
                 sr.Close();
@@ -750,10 +737,10 @@ namespace KneeboardBuilder.Viewmodels
 
                 if (needsToCopy)
                 {
-                    string newEventFile = Path.Combine(_dcsPath, "Scripts", "net", "events-original.lua");
+                    string eventsBackupPath = Path.Combine(_dcsPath, "Scripts", "net", "events-original.lua");
                     // The events-original.lua copy is overwritten every time the rewrite runs, not
                     // only the first time.
-                    File.Copy(origPath, newEventFile, true);
+                    File.Copy(origPath, eventsBackupPath, true);
                     string tmpEventFile = CreateTmpFile();
                     string[] lines = new string[]
                         {
