@@ -167,8 +167,6 @@ namespace KneeboardBuilder.Viewmodels
                 mig21Init.Delete();
             }
 
-            PathDict.TryGetValue("MIG-21bisInitPath".ToLower(), out string initPath);
-            PathDict.TryGetValue("MIG-21bisBackupInitPath".ToLower(), out string initBackup);
             // Each backup is removed only when its PathDict key exists and the file is on disk.
             if (PathDict.TryGetValue("MIG-21bisObjectsPagePath", out string objectsPage))
             {
@@ -749,10 +747,10 @@ namespace KneeboardBuilder.Viewmodels
                         PositionViewModel = new PositionViewModel(DCSSavedGamesPath, DCSpath, AvailableAircraft);
                         PositionViewModel.Cancel += PositionViewModelOnCancel;
                         PositionViewModel.Reset += PositionViewModelOnReset;
-                        var viewmodel = new Position(PositionViewModel);
+                        var positionWindow = new Position(PositionViewModel);
                         // The main window is hidden while the position dialog is open.
                         MainWindowVisible = false;
-                        viewmodel.ShowDialog();
+                        positionWindow.ShowDialog();
                         // Closed by its title bar, the dialog raised no Cancel; bring the main
                         // window back as Cancel does.
                         if (!MainWindowVisible)
@@ -794,8 +792,8 @@ namespace KneeboardBuilder.Viewmodels
                         ColorsViewModel = new ColorsViewModel(DCSpath);
                         ColorsViewModel.Save += ColorsViewModelOnSave;
                         ColorsViewModel.Reset += ColorsViewModelOnReset;
-                        var viewmodel = new Colors(ColorsViewModel);
-                        viewmodel.ShowDialog();
+                        var colorsWindow = new Colors(ColorsViewModel);
+                        colorsWindow.ShowDialog();
 
                     }),
                     (() =>
@@ -849,7 +847,7 @@ namespace KneeboardBuilder.Viewmodels
                     if (documentsSubDirectory != null)
                     {
 
-                        var defaultAircraftKneeboard = GetDefaultAircraftKneeboardPath(Path.Combine(documentsSubDirectory), "pages", true);
+                        var defaultAircraftKneeboard = GetDefaultAircraftKneeboardPath(documentsSubDirectory, "pages", true);
 
                         if(Directory.Exists(defaultAircraftKneeboard)){
                             Process.Start(defaultAircraftKneeboard);

@@ -47,7 +47,6 @@ namespace KneeboardBuilder.Viewmodels
         #region modifyGroups Setup
         private void ModifyGroupViewModelSave(object sender, EventArgs e)
         {
-            var currentDir = System.IO.Path.GetDirectoryName(Application.ResourceAssembly.Location);
             var tempPath = GetTempDirectory();
             var tempPathLuaPreview = Path.Combine(tempPath, "LuaPreviewImages");         
             var groupName = ModifyGroupViewModel.SelectedGroupModel.GroupName;
@@ -68,27 +67,27 @@ namespace KneeboardBuilder.Viewmodels
 
             var groupFiles = ModifyGroupViewModel.GroupFiles;
             
-            var OGCount = "00";
+            var zeroPadding = "00";
             var count = 1;
             foreach (ImageModel groupFile in groupFiles)
             {
                 // The prefix pads the counter to three digits: 7 gives "007", 42 gives "042", and
                 // 100 or more gets no padding.
                 if (count < 10) 
-                    OGCount = "00";
+                    zeroPadding = "00";
                 else if(count > 9 && count < 100) 
-                    OGCount = "0";
+                    zeroPadding = "0";
                 else if(count > 99) 
-                    OGCount = "";
+                    zeroPadding = "";
                     
                 // A page whose file differs from its preview image has a matching preview in
                 // LuaPreviewImages, and both must be renamed to the same number.
                 if (groupFile.FilePath != groupFile.ImagePath)
                 {
-                    var ext = Path.GetFileNameWithoutExtension(groupFile.FilePath).Split('~');
+                    var nameParts = Path.GetFileNameWithoutExtension(groupFile.FilePath).Split('~');
                     var extra = "";
-                    if (ext.Length > 1)
-                        extra = ext[1];
+                    if (nameParts.Length > 1)
+                        extra = nameParts[1];
                     var groupFileExtension = Path.GetExtension(groupFile.FilePath).ToLower();
                     var groupImageExtension = Path.GetExtension(groupFile.ImagePath).ToLower();
                     
@@ -96,8 +95,8 @@ namespace KneeboardBuilder.Viewmodels
                     // part after '~' is kept. For example, "Maps-005~north.pdf" at position 2
                     // becomes "Maps-002~north.pdf", and page 123 becomes "Maps-123~…". A name
                     // without '~' still gets a trailing "~" before the extension.
-                    var destinationFile = Path.Combine(tempPath, groupName + "-" + OGCount + count + "~" + extra + groupFileExtension);
-                    var destinationMaskfile = Path.Combine(tempPathLuaPreview, groupName + "-" + OGCount + count + "~" + extra + groupImageExtension);
+                    var destinationFile = Path.Combine(tempPath, groupName + "-" + zeroPadding + count + "~" + extra + groupFileExtension);
+                    var destinationMaskfile = Path.Combine(tempPathLuaPreview, groupName + "-" + zeroPadding + count + "~" + extra + groupImageExtension);
                     
                     if (File.Exists(groupFile.FilePath))
                     {
@@ -120,7 +119,7 @@ namespace KneeboardBuilder.Viewmodels
                 {
                     var groupFileExtension = Path.GetExtension(groupFile.FilePath).ToLower();
                     
-                    var destinationFile = Path.Combine(tempPath, groupName + "-" + OGCount + count + groupFileExtension);
+                    var destinationFile = Path.Combine(tempPath, groupName + "-" + zeroPadding + count + groupFileExtension);
                     
                     if (File.Exists(groupFile.FilePath))
                     {
@@ -132,7 +131,7 @@ namespace KneeboardBuilder.Viewmodels
                 count += 1;
             }
             DirectoryInfo tempDir = new DirectoryInfo(tempPath);
-            DirectoryInfo destinationPreviewPath = new DirectoryInfo(tempPathLuaPreview);
+            DirectoryInfo tempPreviewDir = new DirectoryInfo(tempPathLuaPreview);
             // Copying back only works because every original was deleted above. A leftover file
             // with the same name makes File.Copy throw.
             foreach (FileInfo file in tempDir.GetFiles())
@@ -141,9 +140,9 @@ namespace KneeboardBuilder.Viewmodels
                 File.Copy(file.FullName, destinationFile); 
             }
             // The preview subfolder exists only if at least one preview image was staged.
-            if (destinationPreviewPath.Exists)
+            if (tempPreviewDir.Exists)
             {
-                foreach (FileInfo file in destinationPreviewPath.GetFiles())
+                foreach (FileInfo file in tempPreviewDir.GetFiles())
                 {
                     string destinationFile = Path.Combine(groupPathLuaPreview, file.Name);
                     File.Copy(file.FullName, destinationFile); 
@@ -173,10 +172,8 @@ namespace KneeboardBuilder.Viewmodels
 
         public static void UpdateKneeboardPosition(string? _DCSpath, ProfileModel? _selectedProfile)
         {
-            PathDict.TryGetValue("viewportHandling", out var currentfile);
-            PathDict.TryGetValue("backupViewportHandling", out var backupfile);
-            var backupFile = backupfile;
-            var currentFile = currentfile;
+            PathDict.TryGetValue("viewportHandling", out var currentFile);
+            PathDict.TryGetValue("backupViewportHandling", out var backupFile);
             if (_selectedProfile != null)
             {
                 if (File.Exists(currentFile))
@@ -220,7 +217,6 @@ namespace KneeboardBuilder.Viewmodels
             try
             {
                 using StreamWriter tmp = File.AppendText(tmpFile);
-                var line = 0;
                 string readLine;
                 string? lineToEdit;
                 using StreamReader currentScript = new StreamReader(currentFile);
@@ -237,7 +233,6 @@ namespace KneeboardBuilder.Viewmodels
                     {
                         tmp.WriteLine(readLine);
                     }
-                    ++line;
                 }
                 currentScript.Close();
                 tmp.Flush();
@@ -258,7 +253,6 @@ namespace KneeboardBuilder.Viewmodels
             try
             {
                 using StreamWriter tmp = File.AppendText(tmpFile);
-                var line = 0;
                 string readLine;
                 string[] newLines;
                 using StreamReader currentScript = new StreamReader(currentFile);
@@ -293,7 +287,6 @@ namespace KneeboardBuilder.Viewmodels
                     {
                         tmp.WriteLine(readLine);
                     }
-                    ++line;
                 }
                 currentScript.Close();
                 tmp.Flush();
@@ -341,13 +334,13 @@ namespace KneeboardBuilder.Viewmodels
         {
             Compression c = new Compression();
             String folderName = "KneeboardTemp";
-            string tempFile = Path.Combine(GetTempDirectory(), folderName);
+            string tempFolder = Path.Combine(GetTempDirectory(), folderName);
             // The backup is replaced only if the archive exists and extraction reports success.
             // The extracted folder is then removed.
-            if (File.Exists(zipPath) && c.ImprovedExtractToDirectory(zipPath, tempFile, Compression.Overwrite.Always))
+            if (File.Exists(zipPath) && c.ImprovedExtractToDirectory(zipPath, tempFolder, Compression.Overwrite.Always))
             {
-                File.Copy(Path.Combine(tempFile, "objects_page_original.lua"), backupPath, true);
-                Directory.Delete(tempFile, true);
+                File.Copy(Path.Combine(tempFolder, "objects_page_original.lua"), backupPath, true);
+                Directory.Delete(tempFolder, true);
             }
         }
 
@@ -565,7 +558,6 @@ namespace KneeboardBuilder.Viewmodels
         /// </summary>
         private static void UpdateFileSingleLine(string? destinationfile, string line_to_write, string? line_to_edit)
         {
-            var line = 0;
             string readLine;
             var tempPath = CreateTmpFile();
             try
@@ -583,7 +575,6 @@ namespace KneeboardBuilder.Viewmodels
                         tmp.WriteLine(readLine);
                     }
 
-                    ++line;
                 }
 
                 currentScript.Close();
