@@ -289,7 +289,6 @@ namespace KneeboardBuilder.Viewmodels
                     using (XmlReader reader = XmlReader.Create(file.FullName))
                     {
                         var profile = (serializer.Deserialize(reader) as List<ProfileModel>).Select(d => d);
-                        var profileList = profile.ToList();
                         foreach (var p in profile)
                         {
                             _availableProfiles.Add(p);
@@ -325,7 +324,6 @@ namespace KneeboardBuilder.Viewmodels
             using (XmlReader reader = XmlReader.Create(ProfileXml))
             {
                 var profile = (serializer.Deserialize(reader) as List<ProfileModel>).Select(d => d);
-                var profileList = profile.ToList();
                 foreach (var p in profile)
                 {
                     // Profiles without an aircraft go to "All", the same bucket legacy conversion

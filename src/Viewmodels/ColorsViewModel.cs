@@ -356,11 +356,11 @@ namespace KneeboardBuilder.Viewmodels
                     SelectedProfile.FontColorG = timestampColor.G;
                     SelectedProfile.FontColorR = timestampColor.R;
 
-                    Color waypointianColor = HexToColor(SelectedLineColor);
-                    SelectedProfile.LineColorA = waypointianColor.A;
-                    SelectedProfile.LineColorB = waypointianColor.B;
-                    SelectedProfile.LineColorG = waypointianColor.G;
-                    SelectedProfile.LineColorR = waypointianColor.R;
+                    Color lineColor = HexToColor(SelectedLineColor);
+                    SelectedProfile.LineColorA = lineColor.A;
+                    SelectedProfile.LineColorB = lineColor.B;
+                    SelectedProfile.LineColorG = lineColor.G;
+                    SelectedProfile.LineColorR = lineColor.R;
 
                     SaveToXML(SelectedProfile);
         }
@@ -445,7 +445,6 @@ namespace KneeboardBuilder.Viewmodels
             #region Old Code - Modify it's colour
             if (File.Exists(_objectsPath))
             {
-                int position = 0;
 
                 StreamReader file = new StreamReader(_objectsPath);
                 string line = file.ReadLine();
@@ -589,7 +588,6 @@ namespace KneeboardBuilder.Viewmodels
                         else { }
                     }
                     else { }
-                    position++;
                 }
 
                 file.Close();
@@ -608,7 +606,6 @@ namespace KneeboardBuilder.Viewmodels
             #region Old Code - Modify it's colour
             if (File.Exists(_overlayPath))
             {
-                int position = 0;
 
                 StreamReader file = new StreamReader(_overlayPath);
                 string line = file.ReadLine();
@@ -662,7 +659,6 @@ namespace KneeboardBuilder.Viewmodels
                         else { }
                     }
                     else { }
-                    position++;
                 }
 
                 file.Close();

@@ -202,7 +202,6 @@ namespace KneeboardBuilder.Viewmodels
         /// </summary>
         private void SetDcsResolution(string _dcsOptionsPath)
         {
-            var index = 0;
             var reader = new StreamReader(_dcsOptionsPath);
             string line;
             while ((line = reader.ReadLine()) != null)
@@ -232,7 +231,6 @@ namespace KneeboardBuilder.Viewmodels
                     }
                 }
 
-                index++;
             }
 
             reader.Close();
@@ -968,7 +966,6 @@ namespace KneeboardBuilder.Viewmodels
         {
             if (File.Exists(_objectsPath))
             {
-                var index = 0;
 
                 var reader = new StreamReader(_objectsPath);
                 var line = reader.ReadLine();
@@ -977,11 +974,11 @@ namespace KneeboardBuilder.Viewmodels
                 // back to the default and nothing else is read.
                 if (!line.Contains("local objectsR"))
                 {
-                    var greyColor = SelectedTimeStampColor =
+                    var defaultColor = SelectedTimeStampColor =
                         DefaultColor = HexConverter(Color.FromArgb(255, 100, 0, 255));
                     
                     
-                    SelectedWaypointColor = SelectedPositionColor = greyColor;
+                    SelectedWaypointColor = SelectedPositionColor = defaultColor;
                     return;
                 
                 }
@@ -1111,7 +1108,6 @@ namespace KneeboardBuilder.Viewmodels
                         }
                     }
 
-                    index++;
                 }
 
                 reader.Close();
@@ -1127,7 +1123,6 @@ namespace KneeboardBuilder.Viewmodels
         {
             if (File.Exists(_overlayPath))
             {
-                var index = 0;
                 var reader = new StreamReader(_overlayPath);
                 var line = reader.ReadLine();
                 
@@ -1181,7 +1176,6 @@ namespace KneeboardBuilder.Viewmodels
                     }
 
 
-                    index++;
                 }
 
                 reader.Close();
@@ -1340,7 +1334,6 @@ namespace KneeboardBuilder.Viewmodels
 
                 if (legacyPosition.Exists)
                 {
-                    var index = 0;
 
                     using (var reader = new StreamReader(legacyPosition.FullName))
                     {
@@ -1405,7 +1398,6 @@ namespace KneeboardBuilder.Viewmodels
                                 }
                             }
 
-                            index++;
                         }
                     }
                     legacyPosition.Delete();
@@ -1413,7 +1405,6 @@ namespace KneeboardBuilder.Viewmodels
 
                 if (legacyObjectsColorPage.Exists)
                 {
-                    var index = 0;
 
                     using (var reader = new StreamReader(legacyObjectsColorPage.FullName))
                     {
@@ -1548,7 +1539,6 @@ namespace KneeboardBuilder.Viewmodels
                             }
 
 
-                            index++;
                         }
                     }
                     legacyObjectsColorPage.Delete();
@@ -1557,7 +1547,6 @@ namespace KneeboardBuilder.Viewmodels
                 if (legacyOverlayColorPage.Exists)
                 {
 
-                    var index = 0;
 
                     using (var reader = new StreamReader(legacyOverlayColorPage.FullName))
                     {
@@ -1607,7 +1596,6 @@ namespace KneeboardBuilder.Viewmodels
                                     continue;
                                 }
                             }
-                            index++;
                         }
                     }
                     legacyOverlayColorPage.Delete();
