@@ -102,7 +102,7 @@ namespace KneeboardBuilder.Viewmodels
 
         public string Title { get; private set; }
         public string Subtitle { get; private set; }
-        public bool _isBusy { get; private set; }
+        private bool _isBusy;
         public bool isBusy
         {
             get
@@ -248,14 +248,14 @@ namespace KneeboardBuilder.Viewmodels
                 // extension, so a dash in the group name does not count. Any other file counts as 0,
                 // so a non-empty folder starts numbering at 1 or higher.
                 string[] splitFileName = Path.GetFileNameWithoutExtension(file.Name).Split('~')[0].Split('-');
-                var test = 0;
+                var fileNumber = 0;
                 if (splitFileName.Length > 1)
                 {
-                    int.TryParse(splitFileName.Last(), out test);
+                    int.TryParse(splitFileName.Last(), out fileNumber);
                 }
-                if (test >= fileCount)
+                if (fileNumber >= fileCount)
                 {
-                    fileCount = test + 1;
+                    fileCount = fileNumber + 1;
                 }
             }
             var fileFormattedNumber = "00";
@@ -384,8 +384,8 @@ namespace KneeboardBuilder.Viewmodels
             RemoveSelectedCommand = new DelegateCommandParameter((p) => {
                 // The parameter must be an IList holding only ImageModel items, such as a list
                 // box's SelectedItems.
-                var temp1 = ((IList)p).Cast<ImageModel>();
-                RemoveSelectedImages(temp1);
+                var selectedImages = ((IList)p).Cast<ImageModel>();
+                RemoveSelectedImages(selectedImages);
             }, () => { return CheckGroupFilesCount(); });
             ImportFilesCommand = new DelegateCommand(() =>
             {
@@ -401,13 +401,13 @@ namespace KneeboardBuilder.Viewmodels
             }, () => SelectedImage != null);
             MoveSelectedUpCommand = new DelegateCommandParameter((p) =>
             {
-                var temp1 = ((IList)p).Cast<ImageModel>();
-                MoveSelectedUp(temp1);
+                var selectedImages = ((IList)p).Cast<ImageModel>();
+                MoveSelectedUp(selectedImages);
             }, () => { return CheckGroupFilesCount(); });
             MoveSelectedDownCommand = new DelegateCommandParameter((p) =>
             {
-                var temp1 = ((IList)p).Cast<ImageModel>();
-                MoveSelectedDown(temp1);
+                var selectedImages = ((IList)p).Cast<ImageModel>();
+                MoveSelectedDown(selectedImages);
             }, () => { return CheckGroupFilesCount(); });
         }
     }

@@ -9,7 +9,7 @@ namespace KneeboardBuilder.Views
     /// </summary>
     public partial class Position
     {
-        private PositionViewModel icontext;
+        private PositionViewModel viewModel;
 
         /// <summary>
         /// Parameterless constructor only builds the XAML tree; the overload below is the one that
@@ -23,7 +23,7 @@ namespace KneeboardBuilder.Views
         public Position(PositionViewModel context)
             : this()
         {
-            DataContext = icontext = context;
+            DataContext = viewModel = context;
 
             // Save and Cancel both just close the window; Reset only redraws the kneeboard border.
             context.Save += context_Save;
@@ -33,7 +33,7 @@ namespace KneeboardBuilder.Views
 
             // FindResource throws if the key is missing; the "as" cast yields null if the resource
             // is not a Storyboard.
-            icontext.SaveComplete = FindResource("SaveComplete") as Storyboard;
+            viewModel.SaveComplete = FindResource("SaveComplete") as Storyboard;
         }
 
         void context_Reset(object sender, System.EventArgs e)
@@ -53,7 +53,7 @@ namespace KneeboardBuilder.Views
         
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            icontext?.CheckIfProfile();
+            viewModel?.CheckIfProfile();
         }
     }
 }
