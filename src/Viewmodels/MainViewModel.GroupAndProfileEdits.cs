@@ -248,7 +248,7 @@ namespace KneeboardBuilder.Viewmodels
 
         #endregion
         
-        private static bool UpdateTmpFileWithOldandNewObjects(string tmpFile, string currentFile)
+        private static bool UpdateTmpFileWithPlayerInfoEvents(string tmpFile, string currentFile)
         {
             try
             {

@@ -748,7 +748,7 @@ namespace KneeboardBuilder.Viewmodels
                         "userPath = lfs.writedir()..'Data\\\\KneeboardData\\\\'"
                         };
                     UpdateTmpFileMultipleLines(tmpEventFile, lines);
-                    if (!UpdateTmpFileWithOldandNewObjects(tmpEventFile, origPath))
+                    if (!UpdateTmpFileWithPlayerInfoEvents(tmpEventFile, origPath))
                     {
                         return;
                     }
